@@ -590,7 +590,7 @@ namespace BRIVINO.Catastro.Formulario
 								// In the CATASTRO_VIAS record, the integer is the road type and
 								// the text is its name. If a value repeats, the last one wins. The
 								// address is updated only when both were found.
-								if (v.TypeCode == (int)DxfCode.Integer32)
+								if (v.TypeCode == (int)DxfCode.Int32)
 								{
 									tipo = (int)v.Value;
 								}

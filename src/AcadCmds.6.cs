@@ -42,7 +42,7 @@ namespace BRIVINO.Catastro.Formulario
 
                     List<Point2d> pts;
 
-                    pts = poly.ExteriorRing.IGeometryToCoordinates();
+                    pts = NTSGeom.IGeometryToCoordinates(poly.ExteriorRing);
 
                     //para arc>-g las coordenadas son cerradas
                     //Si la lwpolilínea es cerrada, la última coordenada será igual a la primera.
@@ -71,7 +71,7 @@ namespace BRIVINO.Catastro.Formulario
                     {
                         foreach (ILinearRing hole in poly.Holes)
                         {
-                            pts = hole.IGeometryToCoordinates();
+                            pts = NTSGeom.IGeometryToCoordinates(hole);
                             // la coordenada inicial es la final tambien, en autocad no es necesario repetirlo al final
                             int holeidx = pts.Count;
                             // Holes are closed rings as well, so the same duplicate-endpoint

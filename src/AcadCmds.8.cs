@@ -41,10 +41,10 @@ namespace BRIVINO.Catastro.Formulario
                 return;
             }
 
-            // Only registry types ordered at or after Rural_Huancavilca may assign blocks. The
+            // Only registry types ordered at or after EDIFICADO may assign blocks. The
             // check relies on the enum's numeric order, so reordering TipoRegistro changes which
             // types pass.
-            if (init.TipoRegistro < TipoRegistro.Rural_Huancavilca)
+            if (init.TipoRegistro < TipoRegistroPredio.EDIFICADO)
             {
                 doc.Editor.WriteMessage("\nAsignar bloques no esta permitido en tipo de registro " +
                     Utility.GetEnumDescription(init.TipoRegistro) + ".");

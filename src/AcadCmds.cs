@@ -469,7 +469,7 @@ namespace BRIVINO.Catastro.Formulario
                                     }
                                     // Only a fill style other than Vacio is written, so entities
                                     // with the default empty style carry no fill XData.
-                                    if (ent.Estilo != gm.TipoEstiloRelleno.Vacio)
+                                    if (ent.Estilo != gm.EstiloRelleno.Ninguno)
                                     {
                                         AcXRecord.AddXDataEstiloRelleno(acTrans, entdwg, ent.Estilo);
                                     }
@@ -502,7 +502,7 @@ namespace BRIVINO.Catastro.Formulario
                                 {
                                     AcXRecord.AddXDataPoligonoVacio(acTrans, entdwg, gm.PoligonoVacio.ContornoInterior);
                                 }
-                                if (ent.Estilo != gm.TipoEstiloRelleno.Vacio)
+                                if (ent.Estilo != gm.EstiloRelleno.Ninguno)
                                 {
                                     AcXRecord.AddXDataEstiloRelleno(acTrans, entdwg, ent.Estilo);
                                 }
