@@ -1,0 +1,461 @@
+// Stand-in of the AutoCAD .NET API: Autodesk.AutoCAD.DatabaseServices (drawing database, transactions, tables, dictionaries).
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using Autodesk.AutoCAD.Colors;
+using Autodesk.AutoCAD.Runtime;
+using AcException = Autodesk.AutoCAD.Runtime.Exception;
+
+namespace Autodesk.AutoCAD.DatabaseServices
+{
+    public enum OpenMode { ForRead = 0, ForWrite = 1, ForNotify = 2 }
+
+    public struct Handle
+    {
+        public Handle(long value) { Value = value; }
+        public long Value { get; }
+        public override string ToString() => Value.ToString("X");
+    }
+
+    public struct ObjectId
+    {
+        internal readonly DBObject obj;
+        internal ObjectId(DBObject o) { obj = o; }
+        public static ObjectId Null => new ObjectId(null);
+        public bool IsNull => obj == null;
+        public bool IsValid => obj != null && obj.Database != null;
+        public bool IsErased => obj != null && obj.IsErased;
+        public Handle Handle => obj == null ? new Handle(0) : obj.Handle;
+        public Database Database => obj?.Database;
+        public static bool operator ==(ObjectId a, ObjectId b) => a.obj == b.obj;
+        public static bool operator !=(ObjectId a, ObjectId b) => a.obj != b.obj;
+        public override bool Equals(object o) => o is ObjectId id && id.obj == obj;
+        public override int GetHashCode() => obj == null ? 0 : obj.GetHashCode();
+        public override string ToString() => "(" + Handle.Value + ")";
+    }
+
+    public class DBObject : IDisposable
+    {
+        internal Database db;
+        internal bool erased;
+        internal DBDictionary xdict;
+
+        public Database Database => db;
+        public Handle Handle { get; internal set; }
+        public ObjectId ObjectId => db == null ? ObjectId.Null : new ObjectId(this);
+        public ObjectId OwnerId { get; internal set; }
+        public bool IsErased => erased;
+        public bool IsWriteEnabled { get; internal set; } = true;
+        public bool IsReadEnabled => true;
+        public ObjectId ExtensionDictionary => xdict == null || xdict.erased ? ObjectId.Null : xdict.ObjectId;
+
+        public void UpgradeOpen() { IsWriteEnabled = true; }
+        public void DowngradeOpen() { IsWriteEnabled = false; }
+
+        public void CreateExtensionDictionary()
+        {
+            if (db == null) throw new AcException(ErrorStatus.NotInDatabase);
+            if (!ExtensionDictionary.IsNull) return;
+            DBDictionary d = new DBDictionary();
+            db.Register(d, ObjectId, () => xdict = null);
+            xdict = d;
+        }
+
+        public void Erase() { Erase(true); }
+
+        /// <summary>Erases (or unerases) the object; the open transaction undoes it when aborted.</summary>
+        public void Erase(bool erasing)
+        {
+            if (db == null) throw new AcException(ErrorStatus.NotInDatabase);
+            if (erased == erasing) return;
+            erased = erasing;
+            db.Log(() => erased = !erasing);
+        }
+
+        public void Dispose() { }
+    }
+
+    public class Database : IDisposable
+    {
+        private long nextHandle = 1;
+        private readonly Dictionary<long, DBObject> objects = new Dictionary<long, DBObject>();
+
+        public Database(bool buildDefaultDrawing, bool noDocument)
+        {
+            TransactionManager = new TransactionManager(this);
+            BlockTableId = Register(new BlockTable(), ObjectId.Null, null);
+            LayerTableId = Register(new LayerTable(), ObjectId.Null, null);
+            LinetypeTableId = Register(new LinetypeTable(), ObjectId.Null, null);
+            NamedObjectsDictionaryId = Register(new DBDictionary(), ObjectId.Null, null);
+            if (!buildDefaultDrawing) return;
+            BlockTable bt = (BlockTable)BlockTableId.obj;
+            bt.AddRecord(new BlockTableRecord { Name = BlockTableRecord.ModelSpace });
+            bt.AddRecord(new BlockTableRecord { Name = BlockTableRecord.PaperSpace });
+            LinetypeTable lt = (LinetypeTable)LinetypeTableId.obj;
+            foreach (string n in new[] { "ByBlock", "ByLayer", "Continuous" })
+                lt.AddRecord(new LinetypeTableRecord { Name = n });
+            LayerTableRecord l0 = new LayerTableRecord { Name = "0", LinetypeObjectId = lt["Continuous"] };
+            Clayer = ((LayerTable)LayerTableId.obj).AddRecord(l0);
+        }
+
+        public TransactionManager TransactionManager { get; }
+        public ObjectId BlockTableId { get; }
+        public ObjectId LayerTableId { get; }
+        public ObjectId LinetypeTableId { get; }
+        public ObjectId NamedObjectsDictionaryId { get; }
+        public ObjectId Clayer { get; set; }
+        public double Userr4 { get; set; }
+        public int Useri5 { get; set; }
+        public string Filename { get; internal set; } = "";
+
+        /// <summary>Makes an object database-resident with a new handle; the open transaction drops it when aborted.</summary>
+        internal ObjectId Register(DBObject o, ObjectId owner, Action unlink)
+        {
+            if (o.db != null) throw new AcException(ErrorStatus.AlreadyInDb);
+            long h = nextHandle++;
+            o.db = this;
+            o.Handle = new Handle(h);
+            o.OwnerId = owner;
+            objects[h] = o;
+            if (unlink != null)
+                Log(() => { unlink(); objects.Remove(h); o.erased = true; });
+            return o.ObjectId;
+        }
+
+        /// <summary>Records how to undo a change, in the innermost open transaction.</summary>
+        internal void Log(Action undo)
+        {
+            TransactionManager.TopTransaction?.undo.Add(undo);
+        }
+
+        public ObjectId GetObjectId(bool createIfNotFound, Handle objHandle, int identifier)
+        {
+            ObjectId id;
+            if (!TryGetObjectId(objHandle, out id)) throw new AcException(ErrorStatus.UnknownHandle);
+            return id;
+        }
+
+        public bool TryGetObjectId(Handle handle, out ObjectId id)
+        {
+            DBObject o;
+            id = objects.TryGetValue(handle.Value, out o) ? o.ObjectId : ObjectId.Null;
+            return !id.IsNull;
+        }
+
+        /// <summary>Adds the named linetype to the linetype table (the definition file is not read).</summary>
+        public void LoadLineTypeFile(string linetypeName, string filename)
+        {
+            LinetypeTable lt = (LinetypeTable)LinetypeTableId.obj;
+            if (lt.Has(linetypeName)) throw new AcException(ErrorStatus.DuplicateRecordName);
+            lt.AddRecord(new LinetypeTableRecord { Name = linetypeName });
+        }
+
+        internal SymbolTableRecord Lookup(ObjectId table, string name)
+        {
+            SymbolTable t = (SymbolTable)table.obj;
+            return t.Has(name) ? (SymbolTableRecord)t[name].obj : null;
+        }
+
+        public void Dispose() { }
+    }
+
+    public class TransactionManager
+    {
+        private readonly Database db;
+        internal readonly List<Transaction> open = new List<Transaction>();
+        internal TransactionManager(Database db) { this.db = db; }
+        public Transaction TopTransaction => open.Count == 0 ? null : open[open.Count - 1];
+        public int NumberOfActiveTransactions => open.Count;
+
+        public Transaction StartTransaction()
+        {
+            Transaction t = new Transaction(this);
+            open.Add(t);
+            return t;
+        }
+
+        public DBObject GetObject(ObjectId id, OpenMode mode) => TopTransaction.GetObject(id, mode);
+    }
+
+    /// <summary>Commit keeps the changes (handing their undo to the enclosing transaction); Dispose without Commit undoes additions and erasures.</summary>
+    public class Transaction : IDisposable
+    {
+        private readonly TransactionManager mgr;
+        internal readonly List<Action> undo = new List<Action>();
+        private bool done;
+        internal Transaction(TransactionManager mgr) { this.mgr = mgr; }
+
+        public DBObject GetObject(ObjectId id, OpenMode mode) => GetObject(id, mode, false);
+
+        public DBObject GetObject(ObjectId id, OpenMode mode, bool openErased)
+        {
+            if (id.IsNull) throw new AcException(ErrorStatus.NullObjectId);
+            if (id.IsErased && !openErased) throw new AcException(ErrorStatus.WasErased);
+            id.obj.IsWriteEnabled = mode == OpenMode.ForWrite;
+            return id.obj;
+        }
+
+        public void AddNewlyCreatedDBObject(DBObject obj, bool add)
+        {
+            if (obj.db == null) throw new AcException(ErrorStatus.NotInDatabase);
+        }
+
+        public void Commit()
+        {
+            if (done) throw new AcException(ErrorStatus.NotTopTransaction);
+            done = true;
+            int i = mgr.open.IndexOf(this);
+            mgr.open.Remove(this);
+            if (i > 0) mgr.open[i - 1].undo.AddRange(undo);
+        }
+
+        public void Abort()
+        {
+            if (done) return;
+            done = true;
+            mgr.open.Remove(this);
+            for (int i = undo.Count - 1; i >= 0; i--) undo[i]();
+        }
+
+        public void Dispose() { Abort(); }
+    }
+
+    public abstract class SymbolTableRecord : DBObject
+    {
+        public string Name { get; set; }
+    }
+
+    public abstract class SymbolTable : DBObject, IEnumerable<ObjectId>
+    {
+        internal readonly List<ObjectId> records = new List<ObjectId>();
+
+        private IEnumerable<ObjectId> Live => records.Where(r => !r.IsErased);
+
+        public bool Has(string key) => Live.Any(r => string.Equals(((SymbolTableRecord)r.obj).Name, key, StringComparison.OrdinalIgnoreCase));
+        public bool Has(ObjectId id) => Live.Contains(id);
+
+        public ObjectId this[string key]
+        {
+            get
+            {
+                foreach (ObjectId r in Live)
+                    if (string.Equals(((SymbolTableRecord)r.obj).Name, key, StringComparison.OrdinalIgnoreCase)) return r;
+                throw new AcException(ErrorStatus.KeyNotFound);
+            }
+        }
+
+        internal ObjectId AddRecord(SymbolTableRecord rec)
+        {
+            if (Has(rec.Name)) throw new AcException(ErrorStatus.DuplicateRecordName);
+            ObjectId id = db.Register(rec, ObjectId, () => records.Remove(rec.ObjectId));
+            records.Add(id);
+            return id;
+        }
+
+        public IEnumerator<ObjectId> GetEnumerator() => Live.ToList().GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
+    public class BlockTable : SymbolTable
+    {
+        public ObjectId Add(BlockTableRecord value) => AddRecord(value);
+    }
+
+    public class LayerTable : SymbolTable
+    {
+        public ObjectId Add(LayerTableRecord value) => AddRecord(value);
+    }
+
+    public class LinetypeTable : SymbolTable
+    {
+        public ObjectId Add(LinetypeTableRecord value) => AddRecord(value);
+    }
+
+    public class LinetypeTableRecord : SymbolTableRecord
+    {
+        public string Comments { get; set; } = "";
+    }
+
+    public class LayerTableRecord : SymbolTableRecord
+    {
+        public Color Color { get; set; } = Color.FromColorIndex(ColorMethod.ByAci, 7);
+        public string Description { get; set; } = "";
+        public bool IsOff { get; set; }
+        public bool IsFrozen { get; set; }
+        public bool IsLocked { get; set; }
+        public ObjectId LinetypeObjectId { get; set; }
+        public LineWeight LineWeight { get; set; } = LineWeight.ByLineWeightDefault;
+    }
+
+    public class BlockTableRecord : SymbolTableRecord, IEnumerable<ObjectId>
+    {
+        public const string ModelSpace = "*Model_Space";
+        public const string PaperSpace = "*Paper_Space";
+        private readonly List<ObjectId> entities = new List<ObjectId>();
+
+        /// <summary>Adds the entity to the database, owned by this record.</summary>
+        public ObjectId AppendEntity(Entity entity)
+        {
+            if (db == null) throw new AcException(ErrorStatus.NotInDatabase);
+            entity.OnAppend(db);
+            ObjectId id = db.Register(entity, ObjectId, () => entities.Remove(entity.ObjectId));
+            entities.Add(id);
+            return id;
+        }
+
+        public IEnumerator<ObjectId> GetEnumerator() => entities.Where(e => !e.IsErased).ToList().GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
+    public struct DBDictionaryEntry
+    {
+        public DBDictionaryEntry(string key, ObjectId value) { Key = key; Value = value; }
+        public string Key { get; }
+        public ObjectId Value { get; }
+    }
+
+    public class DBDictionary : DBObject, IEnumerable<DBDictionaryEntry>
+    {
+        private readonly List<DBDictionaryEntry> entries = new List<DBDictionaryEntry>();
+
+        private int IndexOf(string key) => entries.FindIndex(e => string.Equals(e.Key, key, StringComparison.OrdinalIgnoreCase) && !e.Value.IsErased);
+
+        public int Count => entries.Count(e => !e.Value.IsErased);
+        public bool Contains(string searchKey) => IndexOf(searchKey) >= 0;
+        public bool Contains(ObjectId id) => entries.Any(e => e.Value == id && !id.IsErased);
+
+        public ObjectId GetAt(string entryName)
+        {
+            int i = IndexOf(entryName);
+            if (i < 0) throw new AcException(ErrorStatus.KeyNotFound);
+            return entries[i].Value;
+        }
+
+        /// <summary>Adds the object under the key; an object already there is erased and replaced.</summary>
+        public ObjectId SetAt(string searchKey, DBObject newValue)
+        {
+            if (db == null) throw new AcException(ErrorStatus.NotInDatabase);
+            int i = IndexOf(searchKey);
+            if (i >= 0)
+            {
+                DBObject old = entries[i].Value.obj;
+                old.Erase();
+                entries.RemoveAt(i);
+                db.Log(() => entries.Add(new DBDictionaryEntry(searchKey, old.ObjectId)));
+            }
+            ObjectId id = db.Register(newValue, ObjectId, () => entries.RemoveAll(e => e.Value.obj == newValue));
+            entries.Add(new DBDictionaryEntry(searchKey, id));
+            return id;
+        }
+
+        public ObjectId Remove(string key)
+        {
+            ObjectId id = GetAt(key);
+            DBDictionaryEntry e = entries[IndexOf(key)];
+            entries.Remove(e);
+            db.Log(() => entries.Add(e));
+            return id;
+        }
+
+        public IEnumerator<DBDictionaryEntry> GetEnumerator() => entries.Where(e => !e.Value.IsErased).ToList().GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
+    public class Xrecord : DBObject
+    {
+        private TypedValue[] data = new TypedValue[0];
+
+        /// <summary>A copy of the stored values; stored values take the type their group code stands for.</summary>
+        public ResultBuffer Data
+        {
+            get => new ResultBuffer(data);
+            set => data = value == null ? new TypedValue[0] : value.AsArray().Select(tv => new TypedValue(tv.TypeCode, DxfValue(tv.TypeCode, tv.Value))).ToArray();
+        }
+
+        internal static object DxfValue(int code, object v)
+        {
+            if (v == null || v is string || v is byte[]) return v;
+            if ((code >= 60 && code <= 79) || (code >= 170 && code <= 179) || (code >= 270 && code <= 289) || (code >= 370 && code <= 409) || (code >= 1060 && code <= 1070))
+                return Convert.ToInt16(v);
+            if ((code >= 90 && code <= 99) || (code >= 420 && code <= 459) || code == 1071)
+                return Convert.ToInt32(v);
+            if ((code >= 38 && code <= 59) || (code >= 140 && code <= 149) || (code >= 460 && code <= 469) || (code >= 1040 && code <= 1042))
+                return Convert.ToDouble(v);
+            return v;
+        }
+    }
+
+    public struct TypedValue
+    {
+        public TypedValue(int typeCode, object value) { TypeCode = (short)typeCode; Value = value; }
+        public TypedValue(int typeCode) : this(typeCode, null) { }
+        public short TypeCode { get; }
+        public object Value { get; }
+        public override string ToString() => "(" + TypeCode + "," + Value + ")";
+    }
+
+    public class ResultBuffer : IEnumerable, IDisposable
+    {
+        private readonly List<TypedValue> values = new List<TypedValue>();
+        public ResultBuffer() { }
+        public ResultBuffer(params TypedValue[] values) { this.values.AddRange(values); }
+        public void Add(TypedValue value) { values.Add(value); }
+        public TypedValue[] AsArray() => values.ToArray();
+        public ResultBufferEnumerator GetEnumerator() => new ResultBufferEnumerator(values.ToArray());
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+        public void Dispose() { }
+    }
+
+    public class ResultBufferEnumerator : IEnumerator
+    {
+        private readonly TypedValue[] values;
+        private int i = -1;
+        internal ResultBufferEnumerator(TypedValue[] v) { values = v; }
+        public TypedValue Current => values[i];
+        object IEnumerator.Current => Current;
+        public bool MoveNext() => ++i < values.Length;
+        public void Reset() { i = -1; }
+    }
+
+    public enum DxfCode
+    {
+        Operator = -4, Start = 0, Text = 1, BlockName = 2, LinetypeName = 6, LayerName = 8,
+        XCoordinate = 10, Elevation = 38, Thickness = 39, Real = 40, Color = 62, Int16 = 70, Int32 = 90,
+        Subclass = 100, EmbeddedObjectStart = 101, ControlString = 102, BinaryChunk = 310, LayoutName = 410,
+    }
+
+    public enum LineWeight
+    {
+        ByLineWeightDefault = -3, ByBlock = -2, ByLayer = -1,
+        LineWeight000 = 0, LineWeight005 = 5, LineWeight009 = 9, LineWeight013 = 13, LineWeight015 = 15, LineWeight018 = 18,
+        LineWeight020 = 20, LineWeight025 = 25, LineWeight030 = 30, LineWeight035 = 35, LineWeight040 = 40, LineWeight050 = 50,
+        LineWeight053 = 53, LineWeight060 = 60, LineWeight070 = 70, LineWeight080 = 80, LineWeight090 = 90, LineWeight100 = 100,
+        LineWeight106 = 106, LineWeight120 = 120, LineWeight140 = 140, LineWeight158 = 158, LineWeight200 = 200, LineWeight211 = 211,
+    }
+
+    public static class SymbolUtilityServices
+    {
+        /// <summary>Throws eInvalidInput for a name AutoCAD would refuse for a symbol table record.</summary>
+        public static void ValidateSymbolName(string name, bool allowVerticalBar)
+        {
+            if (string.IsNullOrEmpty(name) || name.Length > 255 || name != name.Trim()
+                || name.IndexOfAny((allowVerticalBar ? "<>/\\\":;?*=`," : "<>/\\\":;?*|=`,").ToCharArray()) >= 0)
+                throw new AcException(ErrorStatus.InvalidInput);
+        }
+    }
+
+    public class ViewTableRecord : SymbolTableRecord
+    {
+        public Autodesk.AutoCAD.Geometry.Point2d CenterPoint { get; set; }
+        public double Height { get; set; }
+        public double Width { get; set; }
+    }
+}
+
+namespace Autodesk.AutoCAD.DatabaseServices.Filters
+{
+    public class LayerFilter : DBObject
+    {
+    }
+}
