@@ -445,8 +445,8 @@ namespace BRIVINO.Catastro.Formulario
 
 		public static BRIVINO.Catastro.Geometria.PoligonoVacio GetPoligonoVacio(Transaction trans, Entity ent)
 		{
-			// When nothing is stored, the result is Interior. The first Int32 entry overrides it.
-			BRIVINO.Catastro.Geometria.PoligonoVacio defret = BRIVINO.Catastro.Geometria.PoligonoVacio.Interior;
+			// When nothing is stored, the result is Ninguno (not a void). The first Int32 entry overrides it.
+			BRIVINO.Catastro.Geometria.PoligonoVacio defret = BRIVINO.Catastro.Geometria.PoligonoVacio.Ninguno;
 
 			ResultBuffer buf = GetXDict(trans, AcXRecord.XREC_TIPO_POLIGONO, ent);
 

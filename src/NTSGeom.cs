@@ -1,10 +1,16 @@
 using System;
 using System.Collections.Generic;
 using NetTopologySuite.Geometries;
-using GeoAPI.Geometries;
+using IGeometry = NetTopologySuite.Geometries.Geometry;
+using IGeometryFactory = NetTopologySuite.Geometries.GeometryFactory;
+using IPoint = NetTopologySuite.Geometries.Point;
+using ILineString = NetTopologySuite.Geometries.LineString;
+using ILinearRing = NetTopologySuite.Geometries.LinearRing;
+using IPolygon = NetTopologySuite.Geometries.Polygon;
+using IMultiPolygon = NetTopologySuite.Geometries.MultiPolygon;
 using NetTopologySuite.IO;
-using GeoAPI.CoordinateSystems;
-using GeoAPI.CoordinateSystems.Transformations;
+using ICoordinateSystem = ProjNet.CoordinateSystems.CoordinateSystem;
+using ICoordinateSystemFactory = ProjNet.CoordinateSystems.CoordinateSystemFactory;
 using ProjNet.CoordinateSystems;
 using ProjNet.CoordinateSystems.Transformations;
 using System.Xml;
@@ -414,7 +420,7 @@ GEOGCS[""WGS 84"",
         /// <param name="entA">Poligono A</param>
         /// <param name="entB">Poligono B</param>
         /// <returns>Retorna la diferencia entre los dos poligonos</returns>
-        public static GeoAPI.Geometries.IGeometry DifferencetEntities(Autodesk.AutoCAD.DatabaseServices.Entity entA, Autodesk.AutoCAD.DatabaseServices.Entity entB)
+        public static IGeometry DifferencetEntities(Autodesk.AutoCAD.DatabaseServices.Entity entA, Autodesk.AutoCAD.DatabaseServices.Entity entB)
         {
             IPolygon polyA = EntityToPolygon(entA);
             IPolygon polyB = EntityToPolygon(entB);
@@ -439,7 +445,7 @@ GEOGCS[""WGS 84"",
         /// <param name="entA">Poligono A</param>
         /// <param name="entB">Poligono B</param>
         /// <returns>Retorna la interseccion entre los dos poligonos</returns>
-        public static GeoAPI.Geometries.IGeometry IntersectEntities(Autodesk.AutoCAD.DatabaseServices.Entity entA, Autodesk.AutoCAD.DatabaseServices.Entity entB)
+        public static IGeometry IntersectEntities(Autodesk.AutoCAD.DatabaseServices.Entity entA, Autodesk.AutoCAD.DatabaseServices.Entity entB)
         {
             IPolygon polyA = EntityToPolygon(entA);
             IPolygon polyB = EntityToPolygon(entB);
