@@ -3,6 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Autodesk.AutoCAD.Colors;
 using Autodesk.AutoCAD.Runtime;
 using AcException = Autodesk.AutoCAD.Runtime.Exception;
@@ -50,7 +51,11 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public bool IsReadEnabled => true;
         public ObjectId ExtensionDictionary => xdict == null || xdict.erased ? ObjectId.Null : xdict.ObjectId;
 
-        public void UpgradeOpen() { IsWriteEnabled = true; }
+        public void UpgradeOpen()
+        {
+            IsWriteEnabled = true;
+            db?.TransactionManager.TopTransaction?.Save(this);
+        }
         public void DowngradeOpen() { IsWriteEnabled = false; }
 
         public void CreateExtensionDictionary()
@@ -72,6 +77,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
             erased = erasing;
             db.Log(() => erased = !erasing);
         }
+
+        internal virtual object Copy() => MemberwiseClone();
 
         public void Dispose() { }
     }
@@ -178,11 +185,13 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public DBObject GetObject(ObjectId id, OpenMode mode) => TopTransaction.GetObject(id, mode);
     }
 
-    /// <summary>Commit keeps the changes (handing their undo to the enclosing transaction); Dispose without Commit undoes additions and erasures.</summary>
+    /// <summary>Commit keeps the changes (handing their undo to the enclosing transaction); Dispose without Commit undoes additions,
+    /// erasures and the property changes of objects opened for write.</summary>
     public class Transaction : IDisposable
     {
         private readonly TransactionManager mgr;
         internal readonly List<Action> undo = new List<Action>();
+        private readonly HashSet<DBObject> saved = new HashSet<DBObject>();
         private bool done;
         internal Transaction(TransactionManager mgr) { this.mgr = mgr; }
 
@@ -193,7 +202,21 @@ namespace Autodesk.AutoCAD.DatabaseServices
             if (id.IsNull) throw new AcException(ErrorStatus.NullObjectId);
             if (id.IsErased && !openErased) throw new AcException(ErrorStatus.WasErased);
             id.obj.IsWriteEnabled = mode == OpenMode.ForWrite;
+            if (mode == OpenMode.ForWrite) Save(id.obj);
             return id.obj;
+        }
+
+        /// <summary>Keeps the object's state as first opened for write, to put it back if the transaction is aborted.</summary>
+        internal void Save(DBObject o)
+        {
+            if (!saved.Add(o)) return;
+            object copy = o.Copy();
+            undo.Add(() =>
+            {
+                for (Type t = o.GetType(); t != null; t = t.BaseType)
+                    foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                        f.SetValue(o, f.GetValue(copy));
+            });
         }
 
         public void AddNewlyCreatedDBObject(DBObject obj, bool add)
@@ -264,7 +287,12 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public class LayerTable : SymbolTable
     {
-        public ObjectId Add(LayerTableRecord value) => AddRecord(value);
+        /// <summary>Adds the layer; one without a linetype gets Continuous.</summary>
+        public ObjectId Add(LayerTableRecord value)
+        {
+            if (value.LinetypeObjectId.IsNull) value.LinetypeObjectId = db.Lookup(db.LinetypeTableId, "Continuous").ObjectId;
+            return AddRecord(value);
+        }
     }
 
     public class LinetypeTable : SymbolTable

@@ -123,11 +123,12 @@ namespace Autodesk.AutoCAD.DatabaseServices
     public class Polyline : Curve
     {
         private struct Vertex { public Point2d P; public double Bulge, StartWidth, EndWidth; }
-        private readonly List<Vertex> vertices = new List<Vertex>();
+        private List<Vertex> vertices = new List<Vertex>();
 
         public Polyline() { }
         public Polyline(int vertices) { }
         internal override string DxfName => "LWPOLYLINE";
+        internal override object Copy() { Polyline c = (Polyline)base.Copy(); c.vertices = new List<Vertex>(vertices); return c; }
 
         public int NumberOfVertices => vertices.Count;
         public bool Closed { get; set; }
