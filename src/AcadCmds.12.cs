@@ -7,22 +7,11 @@ using System.Windows.Forms;
 using System.IO;
 using System.Net;
 using System.Runtime.Serialization.Json;
-using NetTopologySuite.Features;
 using NetTopologySuite.IO;
 
-using BRIVINO.Catastro.Common;
 using BRIVINO.Catastro.Datos;
-using BRIVINO.Catastro.Criptografia;
 using BRIVINO.Catastro.Controles;
-using BRIVINO.Catastro.Excepciones;
-using BRIVINO.Catastro.Excepciones.CommandLine;
-using BRIVINO.Catastro.Formulario.Entry;
 using BRIVINO.Catastro.Geometria;
-using BRIVINO.Catastro.Geometria.Captura;
-using BRIVINO.Catastro.Geometria.Captura.TopoUtils;
-using BRIVINO.Catastro.Geometria.Reportes;
-using BRIVINO.Catastro.Geometria.Transformadas;
-using BRIVINO.Catastro.Formularios;
 
 using Autodesk;
 using Autodesk.AutoCAD;

@@ -10,7 +10,9 @@ using Autodesk.AutoCAD.Geometry;
 using BRIVINO.Catastro.Datos;
 using BRIVINO.Catastro.Geometria;
 
-using GeoAPI.Geometries;
+using IGeometry = NetTopologySuite.Geometries.Geometry;
+using IPolygon = NetTopologySuite.Geometries.Polygon;
+using ILinearRing = NetTopologySuite.Geometries.LinearRing;
 using NetTopologySuite.Operation.Union;
 using NetTopologySuite.Operation.Buffer;
 

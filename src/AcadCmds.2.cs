@@ -15,13 +15,10 @@ using Autodesk.AutoCAD.Windows;
 using System.IO;
 // para visor de documentos
 using BRIVINO.Catastro.Datos;
-using BRIVINO.Catastro.Forms;
 using BRIVINO.Catastro.Controles;
 using AcEnt = Autodesk.AutoCAD.DatabaseServices.Entity;
 using AcadApp = Autodesk.AutoCAD.ApplicationServices.Core.Application;
-using CatastroFormulario2013;
 using ICSharpCode.SharpZipLib.Zip;
-using BRIVINO.Catastro.Reporte2;
 using BRIVINO.Catastro.Geometria;
 using FDRCReporte;
 

@@ -8,11 +8,8 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
 
-using BRIVINO.Forms;
 using BRIVINO.Catastro.Datos;
 
-using BRIVINO.Catastro.Geometria.Serializacion;
-using BRIVINO.Geometria;
 
 namespace BRIVINO.Catastro.Formulario
 {
@@ -443,12 +440,12 @@ namespace BRIVINO.Catastro.Formulario
                                     continue;
                                 // The lot is drawn and counted before the label checks below, so a
                                 // lot without a usable code still appears and still counts.
-                                GeoAPI.Geometries.IGeometry geo = NTSGeom.GetGMLGeometry(nodegeo);
+                                NetTopologySuite.Geometries.Geometry geo = NTSGeom.GetGMLGeometry(nodegeo);
                                 drawIGeometry2(trans, btRecord, geo, strLay);
                                 icntpol++;
                                 // The zoom envelope is grown from the geometry's own bounds, not
                                 // from the drawn entities.
-                                GeoAPI.Geometries.Envelope env2 = geo.EnvelopeInternal;
+                                NetTopologySuite.Geometries.Envelope env2 = geo.EnvelopeInternal;
                                 env.Extend(env2.MinX, env2.MinY);
                                 env.Extend(env2.MaxX, env2.MaxY);
 
@@ -461,7 +458,7 @@ namespace BRIVINO.Catastro.Formulario
                                 // PointOnSurface lies inside the shape, which keeps the label
                                 // inside concave or ring-shaped lots where a centroid could fall
                                 // outside.
-                                GeoAPI.Geometries.IPoint pip = geo.PointOnSurface;
+                                NetTopologySuite.Geometries.Point pip = geo.PointOnSurface;
                                 string scdc = (nodecdc.HasChildNodes && nodecdc.FirstChild.NodeType == System.Xml.XmlNodeType.Text)
                                     ? nodecdc.FirstChild.Value
                                     : null;
@@ -569,10 +566,10 @@ namespace BRIVINO.Catastro.Formulario
                                 System.Xml.XmlNode nodegeo = nodemzn.SelectSingleNode("catastro:geom", nsmgr);
                                 if (nodegeo == null)
                                     continue;
-                                GeoAPI.Geometries.IGeometry geo = NTSGeom.GetGMLGeometry(nodegeo);
+                                NetTopologySuite.Geometries.Geometry geo = NTSGeom.GetGMLGeometry(nodegeo);
                                 drawIGeometry2(trans, btRecord, geo, strLay);
                                 icntpol++;
-                                GeoAPI.Geometries.Envelope env2 = geo.EnvelopeInternal;
+                                NetTopologySuite.Geometries.Envelope env2 = geo.EnvelopeInternal;
                                 env.Extend(env2.MinX, env2.MinY);
                                 env.Extend(env2.MaxX, env2.MaxY);
 
@@ -592,7 +589,7 @@ namespace BRIVINO.Catastro.Formulario
                                     ? nodemzno.FirstChild.Value
                                     : "M";
 
-                                GeoAPI.Geometries.IPoint pip = geo.PointOnSurface;
+                                NetTopologySuite.Geometries.Point pip = geo.PointOnSurface;
                                 // Block labels use height 4, larger than the height 2 used for
                                 // lots.
                                 DBText dbtext = Utility.MakeDBText(stxt, strLay, 256, 4, new Point3d(pip.X, pip.Y, 0), 0, TextHorizontalMode.TextCenter, TextVerticalMode.TextVerticalMid);

@@ -10,15 +10,14 @@ using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.EditorInput;
-using BRIVINO.Catastro.Forms;
 using BRIVINO.Catastro.Geometria;
 using BRIVINO.Catastro.Datos;
-using GeoAPI.Geometries;
+using IGeometry = NetTopologySuite.Geometries.Geometry;
+using IPolygon = NetTopologySuite.Geometries.Polygon;
+using ILinearRing = NetTopologySuite.Geometries.LinearRing;
+using IGeometryCollection = NetTopologySuite.Geometries.GeometryCollection;
+using IMultiPolygon = NetTopologySuite.Geometries.MultiPolygon;
 using NetTopologySuite.Geometries;
-using BRIVINO.Catastro.Utilitario;
-using BRIVINO.Catastro.Logica;
-using NetTopologySuite.Features;
-using BRIVINO.Catastro.Data.Tablas;
 using Autodesk.AutoCAD.GraphicsInterface;
 #endregion
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 
-using DRCReporte.Clases;
 
 
 // Requerimientos de AutoCAD
@@ -19,8 +18,6 @@ using Core = Autodesk.AutoCAD.ApplicationServices.Core;
 using BRIVINO.Catastro.Controles;
 using BRIVINO.Catastro.Datos;
 using BRIVINO.Catastro.Geometria;
-using BRIVINO.Catastro.Modelo;
-using BRIVINO.Catastro.Datamanager;
 using System.Windows.Forms;
 using Polygon = NetTopologySuite.Geometries.Polygon;
 using LinearRing = NetTopologySuite.Geometries.LinearRing;

@@ -11,7 +11,6 @@ using Autodesk.AutoCAD.Geometry;
 using BRIVINO.Catastro.Geometria;
 using BRIVINO.Catastro.Datos;
 using BRIVINO.Catastro.Formulario;
-using BRIVINO.Catastro.Validacion;
 
 namespace BRIVINO.Catastro.Formulario
 {
