@@ -10,6 +10,8 @@ using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Windows.Forms;
 using AcadStub;
+using BRIVINO.Catastro.Controles;
+using BRIVINO.Catastro.Datos;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -83,6 +85,22 @@ namespace CatastroBase.Tests
                 }
             });
             return salida.ToString();
+        }
+
+        /// <summary>Runs c_iniciar, answering FrmInicial with the record type and counts (layers created).</summary>
+        public Acad Iniciar(TipoRegistroPredio tipo = TipoRegistroPredio.Construccion, int bloques = 1, int pisos = 1, int sotanos = 0)
+        {
+            Dialogo(f =>
+            {
+                FrmInicial fi = (FrmInicial)f;
+                fi.TipoRegistro = tipo;
+                fi.NumeroBloques = bloques;
+                fi.Pisos = pisos;
+                fi.Sotanos = sotanos;
+                fi.ChkActualizarCapas.Checked = true;
+                fi.btnAceptar.PerformClick();
+            }).Run("c_iniciar");
+            return this;
         }
 
         /// <summary>Answers an Open/SaveFileDialog (Mono draws it as its own form) with a path, and accepts it.</summary>
