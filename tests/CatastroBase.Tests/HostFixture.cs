@@ -67,6 +67,7 @@ namespace CatastroBase.Tests
             {
                 TextWriter consola = Console.Out;
                 HashSet<Form> vistos = new HashSet<Form>();
+                ExceptionDispatchInfo fallo = null;
                 Console.SetOut(salida);
                 Input.Source = () => cola.Count > 0 ? cola.Dequeue() : null;
                 using (System.Windows.Forms.Timer t = new System.Windows.Forms.Timer { Interval = 50 })
@@ -77,12 +78,15 @@ namespace CatastroBase.Tests
                         Form f = Application.OpenForms.Cast<Form>().LastOrDefault(x => x.Visible && x.Modal);
                         if (f == null || !vistos.Add(f)) return;
                         salida.WriteLine("\n[dialog: {0}]", f.Text);
-                        if (dialogos.Count > 0) dialogos.Dequeue()(f); else f.Close();
+                        // an answer that throws cancels its dialog; the test then fails with its exception
+                        try { if (dialogos.Count > 0) dialogos.Dequeue()(f); else f.Close(); }
+                        catch (Exception ex) { fallo = fallo ?? ExceptionDispatchInfo.Capture(ex); f.Close(); }
                     };
                     t.Start();
                     try { Error = Host.Run(comando); }
                     finally { Console.SetOut(consola); dialogos.Clear(); }
                 }
+                fallo?.Throw();
             });
             return salida.ToString();
         }
