@@ -22,12 +22,12 @@ namespace BRIVINO.Catastro.Formulario
         }
 
         /// <summary>
-        /// capas: nombre o patron de comodines, varios separados por comas.
+        /// capas: nombre o patron de comodines, varios separados por comas; null = cualquier capa.
         /// </summary>
         public static List<TypedValue> getFiltroPoligonos(string capas)
         {
             List<TypedValue> filtro = new List<TypedValue>();
-            filtro.Add(new TypedValue((int)DxfCode.LayerName, capas));
+            if (capas != null) filtro.Add(new TypedValue((int)DxfCode.LayerName, capas));
             addFiltroPoligonos(filtro);
             return filtro;
         }

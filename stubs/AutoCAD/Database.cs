@@ -430,6 +430,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public ResultBuffer(params TypedValue[] values) { this.values.AddRange(values); }
         public void Add(TypedValue value) { values.Add(value); }
         public TypedValue[] AsArray() => values.ToArray();
+        public override string ToString() => "(" + string.Concat(values) + ")";
         public ResultBufferEnumerator GetEnumerator() => new ResultBufferEnumerator(values.ToArray());
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
         public void Dispose() { }
