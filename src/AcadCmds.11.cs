@@ -124,7 +124,7 @@ namespace BRIVINO.Catastro.Formulario
             puntotexto = new Point3d(puntobaseaux.X, puntobaseaux.Y, 0);
 
             DBText textoDB;
-            textoDB = Utility.MakeDBText(texto, "C_REFERENCIAS", 256,
+            textoDB = Utility.MakeDBText(texto, capa, 256,
                 alturatexto, puntotexto, angulotexto, textohormode, TextVerticalMode.TextBase);
             //Añadir a la transacción
             btr.AppendEntity(textoDB);
@@ -132,8 +132,7 @@ namespace BRIVINO.Catastro.Formulario
         }
 
         /// <summary>
-        /// Same orientation rule as the overload above, but the caller picks the alignment, and the
-        /// capa argument is not used here either: the text always goes on C_REFERENCIAS.
+        /// Same orientation rule as the overload above, but the caller picks the alignment.
         /// </summary>
         private void drawTextoRotado(Transaction trans, BlockTableRecord btr, string texto, Point3d puntobase,
             double angulobase, double alturatexto, double dy, string capa, TextHorizontalMode t_hor_mode, TextVerticalMode t_ver_mode)
@@ -157,7 +156,7 @@ namespace BRIVINO.Catastro.Formulario
 
             DBText textoDB;
             //Orientar texto
-            textoDB = Utility.MakeDBText(texto, "C_REFERENCIAS", 256,
+            textoDB = Utility.MakeDBText(texto, capa, 256,
                 alturatexto, puntotexto, angulotexto, t_hor_mode, t_ver_mode);
             //Añadir a la transacción
             btr.AppendEntity(textoDB);
