@@ -190,10 +190,11 @@ namespace Autodesk.AutoCAD.DatabaseServices
             {
                 if (vertices.Count < 2) return 0;
                 double a = 0;
+                Point2d o = vertices[0].P; // relative to the first vertex: exact with large (UTM) coordinates
                 for (int i = 0; i < vertices.Count; i++)
                 {
                     Point2d p = vertices[i].P, q = Next(i);
-                    a += (p.X * q.Y - q.X * p.Y) / 2;
+                    a += ((p.X - o.X) * (q.Y - o.Y) - (q.X - o.X) * (p.Y - o.Y)) / 2;
                     if (i < Segments && GetSegmentType(i) == SegmentType.Arc)
                     {
                         CircularArc2d arc = GetArcSegment2dAt(i);
