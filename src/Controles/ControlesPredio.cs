@@ -15,14 +15,16 @@ namespace BRIVINO.Catastro.Controles
         public CtrlGrupo(string titulo)
         {
             AutoSize = true;
+            AutoSizeMode = AutoSizeMode.GrowAndShrink;
             GroupBox g = new GroupBox();
             g.Text = titulo;
             g.AutoSize = true;
-            g.Dock = DockStyle.Fill;
+            g.AutoSizeMode = AutoSizeMode.GrowAndShrink;
             Tabla = new TableLayoutPanel();
             Tabla.ColumnCount = 2;
             Tabla.AutoSize = true;
-            Tabla.Dock = DockStyle.Fill;
+            Tabla.AutoSizeMode = AutoSizeMode.GrowAndShrink;
+            Tabla.Location = new System.Drawing.Point(6, 18);
             g.Controls.Add(Tabla);
             Controls.Add(g);
         }

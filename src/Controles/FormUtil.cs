@@ -96,21 +96,28 @@ namespace BRIVINO.Catastro.Controles
             frm.StartPosition = FormStartPosition.CenterParent;
             frm.AutoSize = true;
             frm.AutoSizeMode = AutoSizeMode.GrowAndShrink;
+            // sin Dock: el formulario toma el tamano de su contenido
+            TableLayoutPanel marco = new TableLayoutPanel();
+            marco.ColumnCount = 1;
+            marco.AutoSize = true;
+            marco.AutoSizeMode = AutoSizeMode.GrowAndShrink;
+            marco.Padding = new Padding(6);
             TableLayoutPanel tabla = new TableLayoutPanel();
             tabla.ColumnCount = 2;
             tabla.AutoSize = true;
-            tabla.Dock = DockStyle.Fill;
-            tabla.Padding = new Padding(6);
+            tabla.AutoSizeMode = AutoSizeMode.GrowAndShrink;
             FlowLayoutPanel barra = new FlowLayoutPanel();
             barra.FlowDirection = FlowDirection.RightToLeft;
             barra.AutoSize = true;
-            barra.Dock = DockStyle.Bottom;
+            barra.AutoSizeMode = AutoSizeMode.GrowAndShrink;
+            barra.Anchor = AnchorStyles.Right;
             cancelar = Boton(barra, "Cancelar", DialogResult.Cancel);
             aceptar = Boton(barra, "Aceptar", DialogResult.OK);
             frm.AcceptButton = aceptar;
             frm.CancelButton = cancelar;
-            frm.Controls.Add(tabla);
-            frm.Controls.Add(barra);
+            marco.Controls.Add(tabla);
+            marco.Controls.Add(barra);
+            frm.Controls.Add(marco);
             frm.Load += delegate { Nombrar(frm); };
             return tabla;
         }
@@ -141,25 +148,17 @@ namespace BRIVINO.Catastro.Controles
         }
 
         /// <summary>
-        /// Agrega una fila a la tabla: la etiqueta y el control, o el control solo en las dos
-        /// columnas cuando no hay etiqueta.
+        /// Agrega una fila a la tabla: la etiqueta (o ninguna) y el control.
         /// </summary>
         public static T Fila<T>(TableLayoutPanel tabla, string etiqueta, T control) where T : Control
         {
-            if (etiqueta == null)
-            {
-                tabla.Controls.Add(control);
-                tabla.SetColumnSpan(control, 2);
-            }
-            else
-            {
-                Label lbl = new Label();
-                lbl.Text = etiqueta;
-                lbl.AutoSize = true;
-                lbl.Anchor = AnchorStyles.Left;
-                tabla.Controls.Add(lbl);
-                tabla.Controls.Add(control);
-            }
+            // sin etiqueta la primera columna queda vacia (Mono no mide los controles que abarcan columnas)
+            Label lbl = new Label();
+            lbl.Text = etiqueta ?? "";
+            lbl.AutoSize = true;
+            lbl.Anchor = AnchorStyles.Left;
+            tabla.Controls.Add(lbl);
+            tabla.Controls.Add(control);
             return control;
         }
 

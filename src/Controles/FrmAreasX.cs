@@ -28,8 +28,10 @@ namespace BRIVINO.Catastro.Controles
 
         public FrmAreasX()
         {
-            TableLayoutPanel t = FormUtil.Dialogo(this, "Superficies Excedentes", out btnAceptar, out btnCancelar);
+            TableLayoutPanel d = FormUtil.Dialogo(this, "Superficies Excedentes", out btnAceptar, out btnCancelar);
+            TableLayoutPanel t = FormUtil.Fila(d, null, new TableLayoutPanel());
             t.ColumnCount = 3;
+            t.AutoSize = true;
             t.Controls.Add(new Label());
             t.Controls.Add(Etiqueta("Valor"));
             t.Controls.Add(Etiqueta("Calculado"));
@@ -46,12 +48,9 @@ namespace BRIVINO.Catastro.Controles
             GridDetalle.Size = new System.Drawing.Size(640, 160);
             foreach (string c in new[] { "Capa", "Detalle", "Ret. frontal", "Ret. fondo", "Ret. lateral 1", "Ret. lateral 2", "AMF", "Volado via" })
                 GridDetalle.Columns.Add(c, c);
-            t.Controls.Add(GridDetalle);
-            t.SetColumnSpan(GridDetalle, 3);
-            TxtLUSU = FormUtil.Texto(true, true);
+            FormUtil.Fila(d, null, GridDetalle);
+            TxtLUSU = FormUtil.Fila(d, null, FormUtil.Texto(true, true));
             TxtLUSU.Size = new System.Drawing.Size(640, 90);
-            t.Controls.Add(TxtLUSU);
-            t.SetColumnSpan(TxtLUSU, 3);
         }
 
         private static Label Etiqueta(string texto)

@@ -61,6 +61,7 @@ namespace BRIVINO.Catastro.Controles
             izq.AutoSize = true;
             FlowLayoutPanel der = new FlowLayoutPanel();
             der.FlowDirection = FlowDirection.TopDown;
+            der.WrapContents = false;
             der.AutoSize = true;
             t.Controls.Add(izq);
             t.Controls.Add(der);
