@@ -52,23 +52,25 @@ namespace FDRCReporte
         public bool PrintToFile(string archivo, bool sobrescribir)
         {
             if (!sobrescribir && File.Exists(archivo)) return false;
-            PdfDocument pdf = new PdfDocument();
-            for (int i = 0; i < NumeroPaginas; i++)
+            using (PdfDocument pdf = new PdfDocument())
             {
-                PdfPage page = pdf.AddPage();
-                page.Width = XUnit.FromMillimeter(DrawUtil.ANCHO_PAGINA);
-                page.Height = XUnit.FromMillimeter(DrawUtil.ALTO_PAGINA);
-                using (Bitmap bmp = PaginaToImage(i, DPI_PDF))
-                using (MemoryStream ms = new MemoryStream())
+                for (int i = 0; i < NumeroPaginas; i++)
                 {
-                    bmp.Save(ms, ImageFormat.Png);
-                    ms.Position = 0;
-                    using (XGraphics xg = XGraphics.FromPdfPage(page))
-                    using (XImage img = XImage.FromStream(ms))
-                        xg.DrawImage(img, 0, 0, page.Width.Point, page.Height.Point);
+                    PdfPage page = pdf.AddPage();
+                    page.Width = XUnit.FromMillimeter(DrawUtil.ANCHO_PAGINA);
+                    page.Height = XUnit.FromMillimeter(DrawUtil.ALTO_PAGINA);
+                    using (Bitmap bmp = PaginaToImage(i, DPI_PDF))
+                    using (MemoryStream ms = new MemoryStream())
+                    {
+                        bmp.Save(ms, ImageFormat.Png);
+                        ms.Position = 0;
+                        using (XGraphics xg = XGraphics.FromPdfPage(page))
+                        using (XImage img = XImage.FromStream(ms))
+                            xg.DrawImage(img, 0, 0, page.Width.Point, page.Height.Point);
+                    }
                 }
+                pdf.Save(archivo);
             }
-            pdf.Save(archivo);
             return true;
         }
     }

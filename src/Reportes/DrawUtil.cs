@@ -114,7 +114,6 @@ namespace FDRCReporte
         /// <summary>Dibuja las entidades: lineas por sus coordenadas, textos a su altura.</summary>
         public static void DibujarEntidades(Graphics g, Func<double, double, PointF> tr, IEnumerable<Entidad> entidades, Pen pluma)
         {
-            float f = tr(1, 0).X - tr(0, 0).X;
             foreach (Entidad e in entidades)
             {
                 ETexto et = e as ETexto;
@@ -125,8 +124,8 @@ namespace FDRCReporte
                     double altoTexto = et != null ? et.AlturaTexto : mt.AlturaTexto;
                     string texto = et != null ? et.Texto : mt.Contenido;
                     if (pos == null || string.IsNullOrEmpty(texto)) continue;
-                    float alto = Math.Max(0.5f, (float)altoTexto * f);
                     PointF p = tr(pos.X, pos.Y);
+                    float alto = Math.Max(0.5f, (float)altoTexto * (tr(pos.X + 1, pos.Y).X - p.X));
                     GraphicsState st = g.Save();
                     g.TranslateTransform(p.X, p.Y);
                     g.RotateTransform((float)(-(et != null ? et.Rotacion : mt.Rotacion) * 180 / Math.PI));
