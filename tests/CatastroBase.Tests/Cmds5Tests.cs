@@ -99,13 +99,15 @@ namespace CatastroBase.Tests
         {
             Acad acad = new Acad();
             acad.Run("c_acotar", "0,0", "3,4");
-            string lote = Pline(acad, "C_LOTE", "0,0", "10,0", "10,10", "0,10", "C");
+            string lote = Pline(acad, "C_LOTE", "0,0", "10,0", "A", "180", "10,10", "0,10", "C");
             acad.Run("c_acotarpl", lote);
             string lista = acad.Run("LIST", "ALL");
             Assert.Contains("Layer: C_REFCOTAS  Color: BYLAYER\n  text \"5.00\"  at point (1.1688,1.7084)", lista);
-            // On the lot layer the labels are taller (H_TEXTO2), one per side, inside the lot.
-            foreach (string p in new[] { "(4.34,0.11)", "(9.89,4.34)", "(4.34,9.45)", "(0.55,4.34)" })
-                Assert.Contains("text \"10.00\"  at point " + p, lista);
+            // On the lot layer the labels are taller (H_TEXTO2), one per straight side, inside the lot; two radii on the arc.
+            foreach (string p in new[] { "\"10.00\"  at point (4.34,0.11)", "\"10.00\"  at point (4.34,9.45)", "\"10.00\"  at point (0.55,4.34)",
+                "\"R=5.00\"  at point (10.55,1.708)", "\"R=5.00\"  at point (9.89,6.708)" })
+                Assert.Contains("text " + p, lista);
+            Assert.Equal(3, System.Text.RegularExpressions.Regex.Matches(lista, "\"10.00\"").Count);
 
             acad = new Acad();
             string h = Pline(acad, "C_REFAREAS", "0,0", "10,0", "10,10", "");
