@@ -389,7 +389,7 @@ namespace BRIVINO.Catastro.Formulario
                                         // actually carries both values.
                                         if (Utility.GetElevacionYAltura(ent, out elev, out altura))
                                         {
-                                            AcXRecord.SetElevAndThickness(acTrans, entdwg, altura, elev);
+                                            AcXRecord.SetElevAndThickness(acTrans, entdwg, elev, altura);
                                         }
                                         env.Extend(ent.GetEnvelope());
                                     }
@@ -625,7 +625,7 @@ namespace BRIVINO.Catastro.Formulario
                                     double elev, altura;
                                     if (Utility.GetElevacionYAltura(ent, out elev, out altura))
                                     {
-                                        AcXRecord.SetElevAndThickness(acTrans, entdwg, altura, elev);
+                                        AcXRecord.SetElevAndThickness(acTrans, entdwg, elev, altura);
                                     }
                                     env.Extend(ent.GetEnvelope());
                                 }
@@ -649,7 +649,7 @@ namespace BRIVINO.Catastro.Formulario
                                     double elev, altura;
                                     if (Utility.GetElevacionYAltura(ent, out elev, out altura))
                                     {
-                                        AcXRecord.SetElevAndThickness(acTrans, entdwg, altura, elev);
+                                        AcXRecord.SetElevAndThickness(acTrans, entdwg, elev, altura);
                                     }
                                     env.Extend(ent.GetEnvelope());
                                 }

@@ -192,6 +192,7 @@ namespace CatastroBase.Tests
             string archivo = Path.Combine(dir, "importar.fdrx");
             Acad origen = Dibujo();
             Via(origen);
+            origen.Run("c_generar3d");
             Registro(origen, archivo);
 
             Acad acad = new Acad("Lote2.dwg");
@@ -206,6 +207,7 @@ namespace CatastroBase.Tests
             Assert.Contains("Layer: C_LOTE", lista);
             Assert.Contains("Layer: C_NIVEL_P_001", lista);
             Assert.Contains("Closed  area 288", lista);
+            Assert.Contains("elevation 0  thickness 2.7", lista);
             Assert.Contains("Xrecord CATASTRO_ARCHIVO_FUENTE: (1 " + archivo, lista);
             Assert.Contains("Xrecord CATASTRO_VIAS: (1 Busch) (90 1)", lista);
             Assert.DoesNotContain("parametros iniciales", acad.Run("c_validar"));
