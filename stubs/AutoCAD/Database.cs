@@ -10,11 +10,11 @@ using AcException = Autodesk.AutoCAD.Runtime.Exception;
 
 namespace Autodesk.AutoCAD.DatabaseServices
 {
-    public enum OpenMode { ForRead = 0, ForWrite = 1, ForNotify = 2 }
+    public enum OpenMode { ForRead = 0, ForWrite = 1 }
 
     public struct Handle
     {
-        public Handle(long value) { Value = value; }
+        internal Handle(long value) { Value = value; }
         public long Value { get; }
         public override string ToString() => Value.ToString("X");
     }
@@ -25,15 +25,12 @@ namespace Autodesk.AutoCAD.DatabaseServices
         internal ObjectId(DBObject o) { obj = o; }
         public static ObjectId Null => new ObjectId(null);
         public bool IsNull => obj == null;
-        public bool IsValid => obj != null && obj.Database != null;
-        public bool IsErased => obj != null && obj.IsErased;
+        internal bool IsErased => obj != null && obj.erased;
         public Handle Handle => obj == null ? new Handle(0) : obj.Handle;
-        public Database Database => obj?.Database;
         public static bool operator ==(ObjectId a, ObjectId b) => a.obj == b.obj;
         public static bool operator !=(ObjectId a, ObjectId b) => a.obj != b.obj;
         public override bool Equals(object o) => o is ObjectId id && id.obj == obj;
         public override int GetHashCode() => obj == null ? 0 : obj.GetHashCode();
-        public override string ToString() => "(" + Handle.Value + ")";
     }
 
     public class DBObject : IDisposable
@@ -45,10 +42,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public Database Database => db;
         public Handle Handle { get; internal set; }
         public ObjectId ObjectId => db == null ? ObjectId.Null : new ObjectId(this);
-        public ObjectId OwnerId { get; internal set; }
-        public bool IsErased => erased;
         public bool IsWriteEnabled { get; internal set; } = true;
-        public bool IsReadEnabled => true;
         public ObjectId ExtensionDictionary => xdict == null || xdict.erased ? ObjectId.Null : xdict.ObjectId;
 
         public void UpgradeOpen()
@@ -63,19 +57,17 @@ namespace Autodesk.AutoCAD.DatabaseServices
             if (db == null) throw new AcException(ErrorStatus.NotInDatabase);
             if (!ExtensionDictionary.IsNull) return;
             DBDictionary d = new DBDictionary();
-            db.Register(d, ObjectId, () => xdict = null);
+            db.Register(d, () => xdict = null);
             xdict = d;
         }
 
-        public void Erase() { Erase(true); }
-
-        /// <summary>Erases (or unerases) the object; the open transaction undoes it when aborted.</summary>
-        public void Erase(bool erasing)
+        /// <summary>Erases the object; the open transaction undoes it when aborted.</summary>
+        public void Erase()
         {
             if (db == null) throw new AcException(ErrorStatus.NotInDatabase);
-            if (erased == erasing) return;
-            erased = erasing;
-            db.Log(() => erased = !erasing);
+            if (erased) return;
+            erased = true;
+            db.Log(() => erased = false);
         }
 
         internal virtual object Copy() => MemberwiseClone();
@@ -83,27 +75,24 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public void Dispose() { }
     }
 
-    public class Database : IDisposable
+    public class Database
     {
         private long nextHandle = 1;
         private readonly Dictionary<long, DBObject> objects = new Dictionary<long, DBObject>();
 
-        public Database(bool buildDefaultDrawing, bool noDocument)
+        /// <summary>A new drawing: model space, linetypes ByBlock, ByLayer and Continuous, and layer "0" current.</summary>
+        internal Database()
         {
-            TransactionManager = new TransactionManager(this);
-            BlockTableId = Register(new BlockTable(), ObjectId.Null, null);
-            LayerTableId = Register(new LayerTable(), ObjectId.Null, null);
-            LinetypeTableId = Register(new LinetypeTable(), ObjectId.Null, null);
-            NamedObjectsDictionaryId = Register(new DBDictionary(), ObjectId.Null, null);
-            if (!buildDefaultDrawing) return;
-            BlockTable bt = (BlockTable)BlockTableId.obj;
-            bt.AddRecord(new BlockTableRecord { Name = BlockTableRecord.ModelSpace });
-            bt.AddRecord(new BlockTableRecord { Name = BlockTableRecord.PaperSpace });
+            TransactionManager = new TransactionManager();
+            BlockTableId = Register(new BlockTable(), null);
+            LayerTableId = Register(new LayerTable(), null);
+            LinetypeTableId = Register(new LinetypeTable(), null);
+            NamedObjectsDictionaryId = Register(new DBDictionary(), null);
+            ((BlockTable)BlockTableId.obj).AddRecord(new BlockTableRecord { Name = BlockTableRecord.ModelSpace });
             LinetypeTable lt = (LinetypeTable)LinetypeTableId.obj;
             foreach (string n in new[] { "ByBlock", "ByLayer", "Continuous" })
                 lt.AddRecord(new LinetypeTableRecord { Name = n });
-            LayerTableRecord l0 = new LayerTableRecord { Name = "0", LinetypeObjectId = lt["Continuous"] };
-            Clayer = ((LayerTable)LayerTableId.obj).AddRecord(l0);
+            Clayer = ((LayerTable)LayerTableId.obj).AddRecord(new LayerTableRecord { Name = "0", LinetypeObjectId = lt["Continuous"] });
         }
 
         public TransactionManager TransactionManager { get; }
@@ -114,16 +103,15 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public ObjectId Clayer { get; set; }
         public double Userr4 { get; set; }
         public int Useri5 { get; set; }
-        public string Filename { get; internal set; } = "";
+        public string Filename { get; internal set; }
 
         /// <summary>Makes an object database-resident with a new handle; the open transaction drops it when aborted.</summary>
-        internal ObjectId Register(DBObject o, ObjectId owner, Action unlink)
+        internal ObjectId Register(DBObject o, Action unlink)
         {
             if (o.db != null) throw new AcException(ErrorStatus.AlreadyInDb);
             long h = nextHandle++;
             o.db = this;
             o.Handle = new Handle(h);
-            o.OwnerId = owner;
             objects[h] = o;
             if (unlink != null)
                 Log(() => { unlink(); objects.Remove(h); o.erased = true; });
@@ -136,44 +124,21 @@ namespace Autodesk.AutoCAD.DatabaseServices
             TransactionManager.TopTransaction?.undo.Add(undo);
         }
 
-        public ObjectId GetObjectId(bool createIfNotFound, Handle objHandle, int identifier)
-        {
-            ObjectId id;
-            if (!TryGetObjectId(objHandle, out id)) throw new AcException(ErrorStatus.UnknownHandle);
-            return id;
-        }
-
-        public bool TryGetObjectId(Handle handle, out ObjectId id)
-        {
-            DBObject o;
-            id = objects.TryGetValue(handle.Value, out o) ? o.ObjectId : ObjectId.Null;
-            return !id.IsNull;
-        }
+        /// <summary>The live object of a handle, or null.</summary>
+        internal DBObject Find(long handle) => objects.TryGetValue(handle, out DBObject o) && !o.erased ? o : null;
 
         /// <summary>Adds the named linetype to the linetype table (the definition file is not read).</summary>
         public void LoadLineTypeFile(string linetypeName, string filename)
         {
-            LinetypeTable lt = (LinetypeTable)LinetypeTableId.obj;
-            if (lt.Has(linetypeName)) throw new AcException(ErrorStatus.DuplicateRecordName);
-            lt.AddRecord(new LinetypeTableRecord { Name = linetypeName });
+            ((LinetypeTable)LinetypeTableId.obj).AddRecord(new LinetypeTableRecord { Name = linetypeName });
         }
 
-        internal SymbolTableRecord Lookup(ObjectId table, string name)
-        {
-            SymbolTable t = (SymbolTable)table.obj;
-            return t.Has(name) ? (SymbolTableRecord)t[name].obj : null;
-        }
-
-        public void Dispose() { }
     }
 
     public class TransactionManager
     {
-        private readonly Database db;
         internal readonly List<Transaction> open = new List<Transaction>();
-        internal TransactionManager(Database db) { this.db = db; }
-        public Transaction TopTransaction => open.Count == 0 ? null : open[open.Count - 1];
-        public int NumberOfActiveTransactions => open.Count;
+        internal Transaction TopTransaction => open.LastOrDefault();
 
         public Transaction StartTransaction()
         {
@@ -181,8 +146,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             open.Add(t);
             return t;
         }
-
-        public DBObject GetObject(ObjectId id, OpenMode mode) => TopTransaction.GetObject(id, mode);
     }
 
     /// <summary>Commit keeps the changes (handing their undo to the enclosing transaction); Dispose without Commit undoes additions,
@@ -195,12 +158,10 @@ namespace Autodesk.AutoCAD.DatabaseServices
         private bool done;
         internal Transaction(TransactionManager mgr) { this.mgr = mgr; }
 
-        public DBObject GetObject(ObjectId id, OpenMode mode) => GetObject(id, mode, false);
-
-        public DBObject GetObject(ObjectId id, OpenMode mode, bool openErased)
+        public DBObject GetObject(ObjectId id, OpenMode mode)
         {
             if (id.IsNull) throw new AcException(ErrorStatus.NullObjectId);
-            if (id.IsErased && !openErased) throw new AcException(ErrorStatus.WasErased);
+            if (id.IsErased) throw new AcException(ErrorStatus.WasErased);
             id.obj.IsWriteEnabled = mode == OpenMode.ForWrite;
             if (mode == OpenMode.ForWrite) Save(id.obj);
             return id.obj;
@@ -226,22 +187,19 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public void Commit()
         {
-            if (done) throw new AcException(ErrorStatus.NotTopTransaction);
             done = true;
             int i = mgr.open.IndexOf(this);
             mgr.open.Remove(this);
             if (i > 0) mgr.open[i - 1].undo.AddRange(undo);
         }
 
-        public void Abort()
+        public void Dispose()
         {
             if (done) return;
             done = true;
             mgr.open.Remove(this);
             for (int i = undo.Count - 1; i >= 0; i--) undo[i]();
         }
-
-        public void Dispose() { Abort(); }
     }
 
     public abstract class SymbolTableRecord : DBObject
@@ -251,27 +209,21 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public abstract class SymbolTable : DBObject, IEnumerable<ObjectId>
     {
-        internal readonly List<ObjectId> records = new List<ObjectId>();
+        private readonly List<ObjectId> records = new List<ObjectId>();
 
         private IEnumerable<ObjectId> Live => records.Where(r => !r.IsErased);
 
-        public bool Has(string key) => Live.Any(r => string.Equals(((SymbolTableRecord)r.obj).Name, key, StringComparison.OrdinalIgnoreCase));
-        public bool Has(ObjectId id) => Live.Contains(id);
+        private ObjectId Find(string key) => Live.FirstOrDefault(r => string.Equals(((SymbolTableRecord)r.obj).Name, key, StringComparison.OrdinalIgnoreCase));
 
-        public ObjectId this[string key]
-        {
-            get
-            {
-                foreach (ObjectId r in Live)
-                    if (string.Equals(((SymbolTableRecord)r.obj).Name, key, StringComparison.OrdinalIgnoreCase)) return r;
-                throw new AcException(ErrorStatus.KeyNotFound);
-            }
-        }
+        public bool Has(string key) => !Find(key).IsNull;
+
+        /// <summary>The record of that name (any case); eKeyNotFound when there is none.</summary>
+        public ObjectId this[string key] => Has(key) ? Find(key) : throw new AcException(ErrorStatus.KeyNotFound);
 
         internal ObjectId AddRecord(SymbolTableRecord rec)
         {
             if (Has(rec.Name)) throw new AcException(ErrorStatus.DuplicateRecordName);
-            ObjectId id = db.Register(rec, ObjectId, () => records.Remove(rec.ObjectId));
+            ObjectId id = db.Register(rec, () => records.Remove(rec.ObjectId));
             records.Add(id);
             return id;
         }
@@ -282,7 +234,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public class BlockTable : SymbolTable
     {
-        public ObjectId Add(BlockTableRecord value) => AddRecord(value);
     }
 
     public class LayerTable : SymbolTable
@@ -290,19 +241,17 @@ namespace Autodesk.AutoCAD.DatabaseServices
         /// <summary>Adds the layer; one without a linetype gets Continuous.</summary>
         public ObjectId Add(LayerTableRecord value)
         {
-            if (value.LinetypeObjectId.IsNull) value.LinetypeObjectId = db.Lookup(db.LinetypeTableId, "Continuous").ObjectId;
+            if (value.LinetypeObjectId.IsNull) value.LinetypeObjectId = ((SymbolTable)db.LinetypeTableId.obj)["Continuous"];
             return AddRecord(value);
         }
     }
 
     public class LinetypeTable : SymbolTable
     {
-        public ObjectId Add(LinetypeTableRecord value) => AddRecord(value);
     }
 
     public class LinetypeTableRecord : SymbolTableRecord
     {
-        public string Comments { get; set; } = "";
     }
 
     public class LayerTableRecord : SymbolTableRecord
@@ -311,7 +260,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public string Description { get; set; } = "";
         public bool IsOff { get; set; }
         public bool IsFrozen { get; set; }
-        public bool IsLocked { get; set; }
         public ObjectId LinetypeObjectId { get; set; }
         public LineWeight LineWeight { get; set; } = LineWeight.ByLineWeightDefault;
     }
@@ -319,15 +267,13 @@ namespace Autodesk.AutoCAD.DatabaseServices
     public class BlockTableRecord : SymbolTableRecord, IEnumerable<ObjectId>
     {
         public const string ModelSpace = "*Model_Space";
-        public const string PaperSpace = "*Paper_Space";
         private readonly List<ObjectId> entities = new List<ObjectId>();
 
         /// <summary>Adds the entity to the database, owned by this record.</summary>
         public ObjectId AppendEntity(Entity entity)
         {
-            if (db == null) throw new AcException(ErrorStatus.NotInDatabase);
             entity.OnAppend(db);
-            ObjectId id = db.Register(entity, ObjectId, () => entities.Remove(entity.ObjectId));
+            ObjectId id = db.Register(entity, () => entities.Remove(entity.ObjectId));
             entities.Add(id);
             return id;
         }
@@ -338,7 +284,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public struct DBDictionaryEntry
     {
-        public DBDictionaryEntry(string key, ObjectId value) { Key = key; Value = value; }
+        internal DBDictionaryEntry(string key, ObjectId value) { Key = key; Value = value; }
         public string Key { get; }
         public ObjectId Value { get; }
     }
@@ -349,9 +295,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         private int IndexOf(string key) => entries.FindIndex(e => string.Equals(e.Key, key, StringComparison.OrdinalIgnoreCase) && !e.Value.IsErased);
 
-        public int Count => entries.Count(e => !e.Value.IsErased);
         public bool Contains(string searchKey) => IndexOf(searchKey) >= 0;
-        public bool Contains(ObjectId id) => entries.Any(e => e.Value == id && !id.IsErased);
 
         public ObjectId GetAt(string entryName)
         {
@@ -363,7 +307,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         /// <summary>Adds the object under the key; an object already there is erased and replaced.</summary>
         public ObjectId SetAt(string searchKey, DBObject newValue)
         {
-            if (db == null) throw new AcException(ErrorStatus.NotInDatabase);
             int i = IndexOf(searchKey);
             if (i >= 0)
             {
@@ -372,7 +315,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 entries.RemoveAt(i);
                 db.Log(() => entries.Add(new DBDictionaryEntry(searchKey, old.ObjectId)));
             }
-            ObjectId id = db.Register(newValue, ObjectId, () => entries.RemoveAll(e => e.Value.obj == newValue));
+            ObjectId id = db.Register(newValue, () => entries.RemoveAll(e => e.Value.obj == newValue));
             entries.Add(new DBDictionaryEntry(searchKey, id));
             return id;
         }
@@ -398,10 +341,10 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public ResultBuffer Data
         {
             get => new ResultBuffer(data);
-            set => data = value == null ? new TypedValue[0] : value.AsArray().Select(tv => new TypedValue(tv.TypeCode, DxfValue(tv.TypeCode, tv.Value))).ToArray();
+            set => data = value.AsArray().Select(tv => new TypedValue(tv.TypeCode, DxfValue(tv.TypeCode, tv.Value))).ToArray();
         }
 
-        internal static object DxfValue(int code, object v)
+        private static object DxfValue(int code, object v)
         {
             if (v == null || v is string || v is byte[]) return v;
             if ((code >= 60 && code <= 79) || (code >= 170 && code <= 179) || (code >= 270 && code <= 289) || (code >= 370 && code <= 409) || (code >= 1060 && code <= 1070))
@@ -417,7 +360,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
     public struct TypedValue
     {
         public TypedValue(int typeCode, object value) { TypeCode = (short)typeCode; Value = value; }
-        public TypedValue(int typeCode) : this(typeCode, null) { }
         public short TypeCode { get; }
         public object Value { get; }
         public override string ToString() => "(" + TypeCode + "," + Value + ")";
@@ -426,7 +368,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
     public class ResultBuffer : IEnumerable, IDisposable
     {
         private readonly List<TypedValue> values = new List<TypedValue>();
-        public ResultBuffer() { }
         public ResultBuffer(params TypedValue[] values) { this.values.AddRange(values); }
         public void Add(TypedValue value) { values.Add(value); }
         public TypedValue[] AsArray() => values.ToArray();
@@ -449,19 +390,11 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public enum DxfCode
     {
-        Operator = -4, Start = 0, Text = 1, BlockName = 2, LinetypeName = 6, LayerName = 8,
-        XCoordinate = 10, Elevation = 38, Thickness = 39, Real = 40, Color = 62, Int16 = 70, Int32 = 90,
-        Subclass = 100, EmbeddedObjectStart = 101, ControlString = 102, BinaryChunk = 310, LayoutName = 410,
+        Operator = -4, Start = 0, Text = 1, LayerName = 8, Elevation = 38, Thickness = 39, Int32 = 90,
+        Subclass = 100, ControlString = 102, BinaryChunk = 310, LayoutName = 410,
     }
 
-    public enum LineWeight
-    {
-        ByLineWeightDefault = -3, ByBlock = -2, ByLayer = -1,
-        LineWeight000 = 0, LineWeight005 = 5, LineWeight009 = 9, LineWeight013 = 13, LineWeight015 = 15, LineWeight018 = 18,
-        LineWeight020 = 20, LineWeight025 = 25, LineWeight030 = 30, LineWeight035 = 35, LineWeight040 = 40, LineWeight050 = 50,
-        LineWeight053 = 53, LineWeight060 = 60, LineWeight070 = 70, LineWeight080 = 80, LineWeight090 = 90, LineWeight100 = 100,
-        LineWeight106 = 106, LineWeight120 = 120, LineWeight140 = 140, LineWeight158 = 158, LineWeight200 = 200, LineWeight211 = 211,
-    }
+    public enum LineWeight { ByLineWeightDefault = -3, ByLayer = -1 }
 
     public static class SymbolUtilityServices
     {
@@ -474,17 +407,11 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
     }
 
-    public class ViewTableRecord : SymbolTableRecord
+    /// <summary>A view of the drawing (there is no screen: setting it changes nothing seen).</summary>
+    public class ViewTableRecord
     {
         public Autodesk.AutoCAD.Geometry.Point2d CenterPoint { get; set; }
         public double Height { get; set; }
         public double Width { get; set; }
-    }
-}
-
-namespace Autodesk.AutoCAD.DatabaseServices.Filters
-{
-    public class LayerFilter : DBObject
-    {
     }
 }

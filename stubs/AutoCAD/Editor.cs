@@ -12,63 +12,45 @@ using Autodesk.AutoCAD.Geometry;
 
 namespace Autodesk.AutoCAD.EditorInput
 {
-    public enum PromptStatus { OK = 5100, None = 5000, Cancel = -5002, Error = -5001, Keyword = -5005, Modeless = 5027, Other = 5028 }
+    public enum PromptStatus { OK = 5100, None = 5000, Cancel = -5002, Error = -5001, Keyword = -5005 }
 
-    public class Keyword
+    public class KeywordCollection
     {
-        internal Keyword(string global, string local, string display) { GlobalName = global; LocalName = local; DisplayName = display; }
-        public string GlobalName { get; }
-        public string LocalName { get; }
-        public string DisplayName { get; }
-        public bool Visible { get; set; } = true;
-        public bool Enabled { get; set; } = true;
-    }
-
-    public class KeywordCollection : IEnumerable<Keyword>
-    {
-        private readonly List<Keyword> list = new List<Keyword>();
-        public int Count => list.Count;
-        public Keyword this[int index] => list[index];
+        private readonly List<string[]> list = new List<string[]>(); // global, local, display name
         /// <summary>Global name of the keyword an empty answer gives.</summary>
         public string Default { get; set; }
         public void Add(string globalAndLocalName) { Add(globalAndLocalName, globalAndLocalName, globalAndLocalName); }
         public void Add(string globalName, string localName) { Add(globalName, localName, localName); }
-        public void Add(string globalName, string localName, string displayName) { list.Add(new Keyword(globalName, localName, displayName)); }
-        public void Clear() { list.Clear(); }
+        public void Add(string globalName, string localName, string displayName) { list.Add(new[] { globalName, localName, displayName }); }
 
-        public string GetDisplayString(bool showNoDefault) =>
-            list.Count == 0 ? "" : "[" + string.Join("/", list.Where(k => k.Visible).Select(k => k.DisplayName)) + "]";
+        internal string Display => list.Count == 0 ? null : "[" + string.Join("/", list.Select(k => k[2])) + "]";
 
         /// <summary>Global name of the keyword the answer names: in full (any case), or by a prefix of one local name only.</summary>
         internal string Match(string s)
         {
-            IEnumerable<Keyword> ks = list.Where(k => k.Enabled);
-            Keyword k1 = ks.FirstOrDefault(k => Eq(k.LocalName, s) || Eq(k.GlobalName, s) || Eq(k.DisplayName, s) || Eq("_" + k.GlobalName, s));
-            if (k1 != null) return k1.GlobalName;
-            List<Keyword> m = ks.Where(k => k.LocalName.StartsWith(s, StringComparison.OrdinalIgnoreCase)).ToList();
-            return m.Count == 1 ? m[0].GlobalName : null;
+            string[] k1 = list.FirstOrDefault(k => k.Any(n => Eq(n, s)) || Eq("_" + k[0], s));
+            if (k1 != null) return k1[0];
+            List<string[]> m = list.Where(k => k[1].StartsWith(s, StringComparison.OrdinalIgnoreCase)).ToList();
+            return m.Count == 1 ? m[0][0] : null;
         }
 
         private static bool Eq(string a, string b) => string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
-        public IEnumerator<Keyword> GetEnumerator() => list.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public abstract class PromptOptions
     {
         protected PromptOptions(string message) { Message = message; }
-        public string Message { get; set; }
+        public string Message { get; }
         public KeywordCollection Keywords { get; } = new KeywordCollection();
         public bool AppendKeywordsToMessage { get; set; } = true;
-        public bool AllowArbitraryInput { get; set; }
     }
 
     public class PromptStringOptions : PromptOptions
     {
         public PromptStringOptions(string message) : base(message) { }
         public bool AllowSpaces { get; set; }
+        /// <summary>Offered only with UseDefaultValue, which the plug-in never sets (as in AutoCAD, it is then ignored).</summary>
         public string DefaultValue { get; set; } = "";
-        public bool UseDefaultValue { get; set; }
     }
 
     public class PromptKeywordOptions : PromptOptions
@@ -80,7 +62,6 @@ namespace Autodesk.AutoCAD.EditorInput
     public abstract class PromptNumericalOptions : PromptOptions
     {
         protected PromptNumericalOptions(string message) : base(message) { }
-        public bool AllowNone { get; set; }
         public bool AllowZero { get; set; } = true;
         public bool AllowNegative { get; set; } = true;
         public bool UseDefaultValue { get; set; }
@@ -100,27 +81,16 @@ namespace Autodesk.AutoCAD.EditorInput
         public double DefaultValue { get; set; }
     }
 
-    public class PromptDistanceOptions : PromptNumericalOptions
+    public class PromptDistanceOptions : PromptOptions
     {
         public PromptDistanceOptions(string message) : base(message) { }
-        public double DefaultValue { get; set; }
-        public Point3d BasePoint { get; set; }
-        public bool UseBasePoint { get; set; }
-        public bool UseDashedLine { get; set; }
-        public bool Only2d { get; set; }
     }
 
     public class PromptAngleOptions : PromptOptions
     {
         public PromptAngleOptions(string message) : base(message) { }
-        public bool AllowNone { get; set; }
-        public bool AllowZero { get; set; } = true;
-        public bool UseDefaultValue { get; set; }
-        /// <summary>In radians.</summary>
-        public double DefaultValue { get; set; }
         public Point3d BasePoint { get; set; }
         public bool UseBasePoint { get; set; }
-        public bool UseDashedLine { get; set; }
     }
 
     public class PromptCornerOptions : PromptOptions
@@ -129,7 +99,6 @@ namespace Autodesk.AutoCAD.EditorInput
         public Point3d BasePoint { get; set; }
         public bool AllowNone { get; set; }
         public bool UseDashedLine { get; set; }
-        public bool LimitsChecked { get; set; }
     }
 
     public class PromptPointOptions : PromptCornerOptions
@@ -140,13 +109,7 @@ namespace Autodesk.AutoCAD.EditorInput
 
     public class PromptEntityOptions : PromptOptions
     {
-        internal string reject = "\nEntidad no válida.";
-        internal readonly List<Tuple<Type, bool>> allowed = new List<Tuple<Type, bool>>();
         public PromptEntityOptions(string message) : base(message) { }
-        public bool AllowNone { get; set; }
-        public bool AllowObjectOnLockedLayer { get; set; }
-        public void SetRejectMessage(string message) { reject = message; }
-        public void AddAllowedClass(Type type, bool exactMatch) { allowed.Add(Tuple.Create(type, exactMatch)); }
     }
 
     public class PromptSelectionOptions
@@ -154,9 +117,6 @@ namespace Autodesk.AutoCAD.EditorInput
         public string MessageForAdding { get; set; }
         public string MessageForRemoval { get; set; }
         public bool SingleOnly { get; set; }
-        public bool SinglePickInSpace { get; set; }
-        public bool AllowDuplicates { get; set; }
-        public bool RejectObjectsOnLockedLayers { get; set; }
     }
 
     public class PromptResult
@@ -164,7 +124,6 @@ namespace Autodesk.AutoCAD.EditorInput
         internal PromptResult(PromptStatus status, string text) { Status = status; StringResult = text; }
         public PromptStatus Status { get; }
         public string StringResult { get; }
-        public override string ToString() => "(" + Status + "," + StringResult + ")";
     }
 
     public class PromptPointResult : PromptResult
@@ -187,14 +146,13 @@ namespace Autodesk.AutoCAD.EditorInput
 
     public class PromptEntityResult : PromptResult
     {
-        internal PromptEntityResult(PromptStatus s, string text, ObjectId id, Point3d p) : base(s, text) { ObjectId = id; PickedPoint = p; }
+        internal PromptEntityResult(PromptStatus s, string text, ObjectId id) : base(s, text) { ObjectId = id; }
         public ObjectId ObjectId { get; }
-        public Point3d PickedPoint { get; }
     }
 
     public class SelectedObject
     {
-        public SelectedObject(ObjectId id) { ObjectId = id; }
+        internal SelectedObject(ObjectId id) { ObjectId = id; }
         public ObjectId ObjectId { get; }
     }
 
@@ -217,12 +175,11 @@ namespace Autodesk.AutoCAD.EditorInput
         public SelectionSet Value { get; }
     }
 
-    /// <summary>A list of DXF-coded conditions: 0 type, 8 layer, 6 linetype, 1 text, 2 block, 62 colour, 38/39/40/70 numbers, -4 groups and relational operators.</summary>
+    /// <summary>A list of DXF-coded conditions: 0 type and 8 layer (wildcard patterns), in -4 &lt;AND/&lt;OR groups.</summary>
     public class SelectionFilter
     {
         private readonly TypedValue[] values;
-        public SelectionFilter(TypedValue[] value) { values = value ?? new TypedValue[0]; }
-        public TypedValue[] GetFilter() => values;
+        public SelectionFilter(TypedValue[] value) { values = value; }
 
         internal bool Matches(Entity e)
         {
@@ -240,69 +197,18 @@ namespace Autodesk.AutoCAD.EditorInput
                 if (tv.TypeCode == -4)
                 {
                     string s = Convert.ToString(tv.Value).Trim().ToUpperInvariant();
-                    if (s.StartsWith("<")) { r.Add(Group(e, ref i, s.Substring(1))); continue; }
                     if (s.EndsWith(">")) break;
-                    if (i < values.Length) r.Add(Test(e, values[i++], s));
+                    r.Add(Group(e, ref i, s.Substring(1)));
                     continue;
                 }
-                r.Add(Test(e, tv, "="));
+                string f = tv.TypeCode == 0 ? e.DxfName : tv.TypeCode == 8 ? e.Layer : null;
+                r.Add(f != null && WcMatch(f, Convert.ToString(tv.Value, CultureInfo.InvariantCulture)));
             }
-            switch (op)
-            {
-                case "OR": return r.Any(x => x);
-                case "XOR": return r.Count(x => x) == 1;
-                case "NOT": return !r.All(x => x);
-                default: return r.All(x => x);
-            }
-        }
-
-        private static object Field(Entity e, int code)
-        {
-            switch (code)
-            {
-                case 0: return e.DxfName;
-                case 8: return e.Layer;
-                case 6: return e.Linetype;
-                case 1: return e is DBText t ? t.TextString : (e as MText)?.Contents;
-                case 2: return (e as BlockReference)?.Name;
-                case 410: return "Model";
-                case 62: return (double)e.ColorIndex;
-                case 370: return (double)(int)e.LineWeight;
-                case 38: return e is Polyline p ? p.Elevation : (double?)null;
-                case 39: return e is Polyline p2 ? p2.Thickness : e is Circle c ? c.Thickness : e is Line l ? l.Thickness : e is Arc a ? a.Thickness : (double?)null;
-                case 40: return e is Circle c2 ? c2.Radius : e is Arc a2 ? a2.Radius : e is DBText t2 ? t2.Height : (e as MText)?.TextHeight;
-                case 70: return e is Polyline p3 ? (p3.Closed ? 1.0 : 0.0) : (double?)null;
-                default: return null;
-            }
-        }
-
-        private static bool Test(Entity e, TypedValue tv, string op)
-        {
-            object f = Field(e, tv.TypeCode);
-            if (f == null) return false;
-            if (f is string s)
-            {
-                bool m = WcMatch(s, Convert.ToString(tv.Value, CultureInfo.InvariantCulture));
-                return op == "=" || op == "*" ? m || op == "*" : !m;
-            }
-            double x = (double)f, v = Convert.ToDouble(tv.Value, CultureInfo.InvariantCulture);
-            switch (op)
-            {
-                case "*": return true;
-                case "=": return x == v;
-                case "!=": case "/=": case "<>": return x != v;
-                case "<": return x < v;
-                case "<=": return x <= v;
-                case ">": return x > v;
-                case ">=": return x >= v;
-                case "&": return ((long)x & (long)v) != 0;
-                case "&=": return ((long)x & (long)v) == (long)v;
-                default: return false;
-            }
+            return op == "OR" ? r.Any(x => x) : r.All(x => x);
         }
 
         /// <summary>AutoCAD's wildcard match, case-insensitive: # digit, @ letter, . other, * any run, ? one, ~ negates (first) or a [class], ` escapes, ',' separates.</summary>
-        internal static bool WcMatch(string s, string pattern)
+        private static bool WcMatch(string s, string pattern)
         {
             StringBuilder re = new StringBuilder();
             bool neg = false, start = true;
@@ -340,12 +246,10 @@ namespace Autodesk.AutoCAD.EditorInput
 
     public sealed class Editor
     {
-        private ViewTableRecord view = new ViewTableRecord { Height = 100, Width = 100 };
-
         internal Editor(Document document) { Document = document; }
 
         public Document Document { get; }
-        public Matrix3d CurrentUserCoordinateSystem { get; set; } = Matrix3d.Identity;
+        public Matrix3d CurrentUserCoordinateSystem => Matrix3d.Identity;
 
         /// <summary>Writes to the console; with parameters the message is a composite format.</summary>
         public void WriteMessage(string message, params object[] parameter)
@@ -353,17 +257,13 @@ namespace Autodesk.AutoCAD.EditorInput
             Console.Out.Write(parameter != null && parameter.Length > 0 ? string.Format(message, parameter) : message);
         }
 
-        public void SetCurrentView(ViewTableRecord value) { view = value; }
-        public ViewTableRecord GetCurrentView() => new ViewTableRecord { CenterPoint = view.CenterPoint, Height = view.Height, Width = view.Width };
-        public void Regen() { }
-        public void UpdateScreen() { }
-
-        private static string Num(double d) => d.ToString("0.####", CultureInfo.InvariantCulture);
+        /// <summary>There is no screen: the view changes nothing seen.</summary>
+        public void SetCurrentView(ViewTableRecord value) { }
 
         private static string Compose(string message, KeywordCollection kws, string def)
         {
             string m = message ?? "";
-            if (kws != null && kws.Count > 0) m = m.TrimEnd(' ', ':') + " " + kws.GetDisplayString(false);
+            if (kws?.Display != null) m = m.TrimEnd(' ', ':') + " " + kws.Display;
             if (def != null) m = m.TrimEnd(' ', ':') + " <" + def + ">";
             return m == message ? m : m + ": ";
         }
@@ -390,7 +290,6 @@ namespace Autodesk.AutoCAD.EditorInput
                 if (kw != null) { text = kw; return PromptStatus.Keyword; }
                 string err = parse(text);
                 if (err == null) return PromptStatus.OK;
-                if (o.AllowArbitraryInput) return PromptStatus.Keyword;
                 WriteMessage(err);
             }
         }
@@ -417,8 +316,6 @@ namespace Autodesk.AutoCAD.EditorInput
             return null;
         }
 
-        public PromptPointResult GetPoint(string message) => GetPoint(new PromptPointOptions(message));
-
         public PromptPointResult GetPoint(PromptPointOptions options) => GetCorner(options);
 
         public PromptPointResult GetCorner(PromptCornerOptions options)
@@ -429,69 +326,60 @@ namespace Autodesk.AutoCAD.EditorInput
             return new PromptPointResult(st, st == PromptStatus.OK ? null : text, p);
         }
 
-        public PromptDoubleResult GetDouble(string message) => GetDouble(new PromptDoubleOptions(message));
-
-        public PromptDoubleResult GetDouble(PromptDoubleOptions options)
-        {
-            double v = 0;
-            string text;
-            PromptStatus st = Ask(options, options.UseDefaultValue ? Num(options.DefaultValue) : null, options.UseDefaultValue || options.AllowNone,
-                s => !TryNumber(s, out v) ? "\nSe requiere un número u opción." : Limits(v, options), out text);
-            return Numeric(st, text, v, options.UseDefaultValue, options.DefaultValue);
-        }
-
-        private static PromptDoubleResult Numeric(PromptStatus st, string text, double v, bool useDef, double def)
+        private static PromptDoubleResult Numeric(PromptStatus st, string text, double v, bool useDef = false, double def = 0)
         {
             if (st == PromptStatus.None && useDef) return new PromptDoubleResult(PromptStatus.OK, null, def);
             return new PromptDoubleResult(st, st == PromptStatus.OK ? null : text, v);
         }
 
-        /// <summary>A number, or a point: its distance from the base point (or from a second point asked for).</summary>
+        public PromptDoubleResult GetDouble(PromptDoubleOptions options)
+        {
+            double v = 0;
+            string text;
+            PromptStatus st = Ask(options, options.UseDefaultValue ? options.DefaultValue.ToString("0.####", CultureInfo.InvariantCulture) : null, options.UseDefaultValue,
+                s => !TryNumber(s, out v) ? "\nSe requiere un número u opción." : Limits(v, options), out text);
+            return Numeric(st, text, v, options.UseDefaultValue, options.DefaultValue);
+        }
+
+        /// <summary>A number, or a point and then a second point: their distance.</summary>
         public PromptDoubleResult GetDistance(PromptDistanceOptions options)
         {
             double v = 0;
             string text;
-            PromptStatus st = Ask(options, options.UseDefaultValue ? Num(options.DefaultValue) : null, options.UseDefaultValue || options.AllowNone, s =>
+            PromptStatus st = Ask(options, null, false, s =>
             {
                 Point3d p;
-                if (TryNumber(s, out v)) return Limits(v, options);
+                if (TryNumber(s, out v)) return null;
                 if (!TryPoint(s, out p)) return "\nSe requiere una distancia, un punto u opción.";
-                if (options.UseBasePoint) { v = p.DistanceTo(options.BasePoint); return Limits(v, options); }
                 PromptPointResult r = GetPoint(new PromptPointOptions("\nEspecifique segundo punto: "));
                 if (r.Status != PromptStatus.OK) return "\nSe requiere un segundo punto.";
                 v = p.DistanceTo(r.Value);
-                return Limits(v, options);
+                return null;
             }, out text);
-            return Numeric(st, text, v, options.UseDefaultValue, options.DefaultValue);
+            return Numeric(st, text, v);
         }
-
-        public PromptDoubleResult GetDistance(string message) => GetDistance(new PromptDistanceOptions(message));
 
         /// <summary>An angle typed in degrees (counterclockwise from east), or a point seen from the base point; the value is in radians.</summary>
         public PromptDoubleResult GetAngle(PromptAngleOptions options)
         {
             double v = 0;
             string text;
-            PromptStatus st = Ask(options, options.UseDefaultValue ? Num(options.DefaultValue * 180 / Math.PI) : null, options.UseDefaultValue || options.AllowNone, s =>
+            PromptStatus st = Ask(options, null, false, s =>
             {
                 Point3d p;
                 if (TryNumber(s, out v)) v = v * Math.PI / 180;
                 else if (options.UseBasePoint && TryPoint(s, out p)) v = new Vector2d(p.X - options.BasePoint.X, p.Y - options.BasePoint.Y).Angle;
                 else return "\nSe requiere un ángulo u opción.";
-                return !options.AllowZero && v == 0 ? "\nEl valor debe ser distinto de cero." : null;
+                return null;
             }, out text);
-            return Numeric(st, text, v, options.UseDefaultValue, options.DefaultValue);
+            return Numeric(st, text, v);
         }
-
-        public PromptDoubleResult GetAngle(string message) => GetAngle(new PromptAngleOptions(message));
-
-        public PromptIntegerResult GetInteger(string message) => GetInteger(new PromptIntegerOptions(message));
 
         public PromptIntegerResult GetInteger(PromptIntegerOptions options)
         {
             int v = 0;
             string text;
-            PromptStatus st = Ask(options, options.UseDefaultValue ? options.DefaultValue.ToString(CultureInfo.InvariantCulture) : null, options.UseDefaultValue || options.AllowNone, s =>
+            PromptStatus st = Ask(options, options.UseDefaultValue ? options.DefaultValue.ToString(CultureInfo.InvariantCulture) : null, options.UseDefaultValue, s =>
             {
                 if (!int.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out v)) return "\nSe requiere un número entero u opción.";
                 if (v < options.LowerLimit || v > options.UpperLimit) return "\nSe requiere un entero entre " + options.LowerLimit + " y " + options.UpperLimit + ".";
@@ -501,17 +389,12 @@ namespace Autodesk.AutoCAD.EditorInput
             return new PromptIntegerResult(st, st == PromptStatus.OK ? null : text, v);
         }
 
-        public PromptResult GetString(string message) => GetString(new PromptStringOptions(message));
-
         /// <summary>The answer line (up to the first space unless AllowSpaces); keywords are not matched.</summary>
         public PromptResult GetString(PromptStringOptions options)
         {
-            string prompt = Compose(options.Message, null, options.UseDefaultValue && options.DefaultValue != "" ? options.DefaultValue : null);
-            string s = AcadStub.Input.Next(prompt);
+            string s = AcadStub.Input.Next(options.Message);
             if (s == null) return new PromptResult(PromptStatus.Cancel, null);
-            s = options.AllowSpaces ? s.Trim() : s.Trim().Split(' ')[0];
-            if (s.Length == 0 && options.UseDefaultValue) s = options.DefaultValue;
-            return new PromptResult(PromptStatus.OK, s);
+            return new PromptResult(PromptStatus.OK, options.AllowSpaces ? s.Trim() : s.Trim().Split(' ')[0]);
         }
 
         /// <summary>A keyword (StringResult = its global name); an empty line gives the default keyword, or None when allowed.</summary>
@@ -527,38 +410,28 @@ namespace Autodesk.AutoCAD.EditorInput
 
         public PromptEntityResult GetEntity(string message) => GetEntity(new PromptEntityOptions(message));
 
-        /// <summary>An entity named by its handle (hex); only the allowed classes when some are given.</summary>
+        /// <summary>An entity named by its handle (hex).</summary>
         public PromptEntityResult GetEntity(PromptEntityOptions options)
         {
             ObjectId id = ObjectId.Null;
             string text;
-            PromptStatus st = Ask(options, null, options.AllowNone, s =>
+            PromptStatus st = Ask(options, null, false, s =>
             {
                 Entity e = ByHandle(s);
                 if (e == null) return "\nNo se encontró ninguna entidad.";
-                if (options.allowed.Count > 0 && !options.allowed.Any(a => a.Item2 ? e.GetType() == a.Item1 : a.Item1.IsInstanceOfType(e)))
-                    return options.reject;
                 id = e.ObjectId;
                 return null;
             }, out text);
-            Point3d picked = st == PromptStatus.OK ? ((Entity)id.obj).GeometricExtents.MinPoint : Point3d.Origin;
-            return new PromptEntityResult(st, st == PromptStatus.OK ? null : text, id, picked);
+            return new PromptEntityResult(st, st == PromptStatus.OK ? null : text, id);
         }
 
-        private Entity ByHandle(string hex)
-        {
-            long h;
-            ObjectId id;
-            if (!long.TryParse(hex, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out h)) return null;
-            if (!Document.Database.TryGetObjectId(new Handle(h), out id) || id.IsErased) return null;
-            return id.obj as Entity;
-        }
+        private Entity ByHandle(string hex) =>
+            long.TryParse(hex, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out long h) ? Document.Database.Find(h) as Entity : null;
 
         private IEnumerable<Entity> ModelSpace()
         {
             Database db = Document.Database;
-            BlockTable bt = (BlockTable)db.BlockTableId.obj;
-            foreach (ObjectId id in (BlockTableRecord)bt[BlockTableRecord.ModelSpace].obj)
+            foreach (ObjectId id in (BlockTableRecord)((BlockTable)db.BlockTableId.obj)[BlockTableRecord.ModelSpace].obj)
                 yield return (Entity)id.obj;
         }
 
@@ -568,13 +441,7 @@ namespace Autodesk.AutoCAD.EditorInput
             return ids.Count == 0 ? new PromptSelectionResult(PromptStatus.Error, null) : new PromptSelectionResult(PromptStatus.OK, new SelectionSet(ids));
         }
 
-        public PromptSelectionResult SelectAll() => SelectAll(null);
-
-        public PromptSelectionResult SelectAll(SelectionFilter filter) => Result(ModelSpace().Where(e => filter == null || filter.Matches(e)));
-
-        public PromptSelectionResult GetSelection() => GetSelection(new PromptSelectionOptions(), null);
-        public PromptSelectionResult GetSelection(SelectionFilter filter) => GetSelection(new PromptSelectionOptions(), filter);
-        public PromptSelectionResult GetSelection(PromptSelectionOptions options) => GetSelection(options, null);
+        public PromptSelectionResult SelectAll(SelectionFilter filter) => Result(ModelSpace().Where(filter.Matches));
 
         /// <summary>One answer line: handles (hex) separated by spaces or commas, or ALL; the filter then applies, and SingleOnly keeps the first.</summary>
         public PromptSelectionResult GetSelection(PromptSelectionOptions options, SelectionFilter filter)
@@ -596,11 +463,9 @@ namespace Autodesk.AutoCAD.EditorInput
             return Result(options.SingleOnly ? kept.Take(1) : kept);
         }
 
-        public PromptSelectionResult SelectCrossingPolygon(Point3dCollection polygon) => SelectCrossingPolygon(polygon, null);
-
         /// <summary>The entities whose extents lie inside or cross the polygon.</summary>
         public PromptSelectionResult SelectCrossingPolygon(Point3dCollection polygon, SelectionFilter filter) =>
-            Result(ModelSpace().Where(e => (filter == null || filter.Matches(e)) && Crosses(e, polygon)));
+            Result(ModelSpace().Where(e => filter.Matches(e) && Crosses(e, polygon)));
 
         private static bool Crosses(Entity e, Point3dCollection pg)
         {

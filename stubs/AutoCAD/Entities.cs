@@ -1,6 +1,5 @@
 // Stand-in of the AutoCAD .NET API: the entities of Autodesk.AutoCAD.DatabaseServices, with their geometry.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -11,16 +10,9 @@ using AcException = Autodesk.AutoCAD.Runtime.Exception;
 
 namespace Autodesk.AutoCAD.DatabaseServices
 {
-    public abstract class HostApplicationServices
-    {
-        /// <summary>The database of the active document (set by the DocumentCollection).</summary>
-        public static Database WorkingDatabase { get; set; }
-    }
-
-    public enum TextHorizontalMode { TextLeft = 0, TextCenter = 1, TextRight = 2, TextAlign = 3, TextMid = 4, TextFit = 5 }
-    public enum TextVerticalMode { TextBase = 0, TextBottom = 1, TextVerticalMid = 2, TextTop = 3 }
-    public enum AttachmentPoint { TopLeft = 1, TopCenter = 2, TopRight = 3, MiddleLeft = 4, MiddleCenter = 5, MiddleRight = 6, BottomLeft = 7, BottomCenter = 8, BottomRight = 9 }
-    public enum SegmentType { Line = 0, Arc = 1, Coincident = 2, Point = 3, Empty = 4 }
+    public enum TextHorizontalMode { TextLeft = 0, TextCenter = 1, TextRight = 2 }
+    public enum TextVerticalMode { TextBase = 0, TextVerticalMid = 2, TextTop = 3 }
+    public enum AttachmentPoint { TopLeft = 1 }
 
     public abstract class Entity : DBObject
     {
@@ -30,44 +22,32 @@ namespace Autodesk.AutoCAD.DatabaseServices
         /// <summary>The DXF name that selection filters match under DxfCode.Start.</summary>
         internal abstract string DxfName { get; }
 
-        private Database Db => db ?? HostApplicationServices.WorkingDatabase;
+        private Database Db => db ?? ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Database;
 
         /// <summary>Layer name; a layer the drawing lacks is refused (eKeyNotFound). Until set, the layer is the current one on append.</summary>
         public string Layer
         {
             get => layerId.IsNull ? "0" : ((SymbolTableRecord)layerId.obj).Name;
-            set => layerId = Find(Db.LayerTableId, value);
+            set => layerId = ((SymbolTable)Db.LayerTableId.obj)[value];
         }
-
-        public ObjectId LayerId { get => layerId; set => layerId = value; }
 
         public string Linetype
         {
             get => linetypeId.IsNull ? "ByLayer" : ((SymbolTableRecord)linetypeId.obj).Name;
-            set => linetypeId = Find(Db.LinetypeTableId, value);
-        }
-
-        public ObjectId LinetypeId { get => linetypeId; set => linetypeId = value; }
-
-        private static ObjectId Find(ObjectId table, string name)
-        {
-            SymbolTableRecord r = table.Database.Lookup(table, name);
-            if (r == null) throw new AcException(ErrorStatus.KeyNotFound);
-            return r.ObjectId;
+            set => linetypeId = ((SymbolTable)Db.LinetypeTableId.obj)[value];
         }
 
         public Color Color { get => color; set => color = value; }
         public int ColorIndex { get => color.ColorIndex; set => color = Color.FromColorIndex(ColorMethod.ByAci, (short)value); }
         public EntityColor EntityColor => color.EntityColor;
         public LineWeight LineWeight { get; set; } = LineWeight.ByLayer;
-        public bool Visible { get; set; } = true;
 
-        public void SetDatabaseDefaults() { SetDatabaseDefaults(HostApplicationServices.WorkingDatabase); }
+        public void SetDatabaseDefaults() { SetDatabaseDefaults(Db); }
 
         public void SetDatabaseDefaults(Database database)
         {
             layerId = database.Clayer;
-            linetypeId = database.Lookup(database.LinetypeTableId, "ByLayer").ObjectId;
+            linetypeId = ((SymbolTable)database.LinetypeTableId.obj)["ByLayer"];
             color = Color.FromColorIndex(ColorMethod.ByLayer, 256);
             LineWeight = LineWeight.ByLayer;
         }
@@ -113,16 +93,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
     }
 
-    public abstract class Curve : Entity
+    public class Polyline : Entity
     {
-        public abstract Point3d StartPoint { get; set; }
-        public abstract Point3d EndPoint { get; set; }
-        public virtual double Area => 0;
-    }
-
-    public class Polyline : Curve
-    {
-        private struct Vertex { public Point2d P; public double Bulge, StartWidth, EndWidth; }
+        private struct Vertex { public Point2d P; public double Bulge; }
         private List<Vertex> vertices = new List<Vertex>();
 
         public Polyline() { }
@@ -134,48 +107,28 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public bool Closed { get; set; }
         public double Elevation { get; set; }
         public double Thickness { get; set; }
-        public Vector3d Normal { get; set; } = Vector3d.ZAxis;
         public bool HasBulges => vertices.Any(v => v.Bulge != 0);
 
+        /// <summary>Widths are not kept (nothing reads them).</summary>
         public void AddVertexAt(int index, Point2d pt, double bulge, double startWidth, double endWidth)
         {
-            if (index < 0 || index > vertices.Count) throw new AcException(ErrorStatus.InvalidIndex);
-            vertices.Insert(index, new Vertex { P = pt, Bulge = bulge, StartWidth = startWidth, EndWidth = endWidth });
+            vertices.Insert(index, new Vertex { P = pt, Bulge = bulge });
         }
 
-        public void RemoveVertexAt(int index) { vertices.RemoveAt(Check(index)); }
+        public Point2d GetPoint2dAt(int index) => vertices[index].P;
+        public double GetBulgeAt(int index) => vertices[index].Bulge;
+        public void SetBulgeAt(int index, double bulge) { Vertex v = vertices[index]; v.Bulge = bulge; vertices[index] = v; }
 
-        private int Check(int i)
-        {
-            if (i < 0 || i >= vertices.Count) throw new AcException(ErrorStatus.InvalidIndex);
-            return i;
-        }
-
-        public Point2d GetPoint2dAt(int index) => vertices[Check(index)].P;
-        public Point3d GetPoint3dAt(int index) { Point2d p = GetPoint2dAt(index); return new Point3d(p.X, p.Y, Elevation); }
-        public void SetPointAt(int index, Point2d pt) { Vertex v = vertices[Check(index)]; v.P = pt; vertices[index] = v; }
-        public double GetBulgeAt(int index) => vertices[Check(index)].Bulge;
-        public void SetBulgeAt(int index, double bulge) { Vertex v = vertices[Check(index)]; v.Bulge = bulge; vertices[index] = v; }
-
-        public override Point3d StartPoint { get => GetPoint3dAt(0); set => SetPointAt(0, value.Convert2d()); }
-        public override Point3d EndPoint { get => GetPoint3dAt(vertices.Count - 1); set => SetPointAt(vertices.Count - 1, value.Convert2d()); }
+        private Point3d At(int i) => new Point3d(vertices[i].P.X, vertices[i].P.Y, Elevation);
 
         private int Segments => vertices.Count < 2 ? 0 : (Closed ? vertices.Count : vertices.Count - 1);
         private Point2d Next(int i) => vertices[(i + 1) % vertices.Count].P;
-
-        public SegmentType GetSegmentType(int index)
-        {
-            if (vertices.Count == 0) return SegmentType.Empty;
-            if (vertices.Count == 1) return SegmentType.Point;
-            if (index >= Segments) return SegmentType.Empty;
-            if (GetPoint2dAt(index).IsEqualTo(Next(index))) return SegmentType.Coincident;
-            return vertices[index].Bulge == 0 ? SegmentType.Line : SegmentType.Arc;
-        }
+        private bool IsArc(int i) => i < Segments && vertices[i].Bulge != 0 && !vertices[i].P.IsEqualTo(Next(i));
 
         /// <summary>The arc of segment index: its sweep is 4·atan(|bulge|), counterclockwise when the bulge is positive.</summary>
         public CircularArc2d GetArcSegment2dAt(int index)
         {
-            if (GetSegmentType(index) != SegmentType.Arc) throw new AcException(ErrorStatus.InvalidInput);
+            if (!IsArc(index)) throw new AcException(ErrorStatus.InvalidInput);
             Point2d p1 = vertices[index].P, p2 = Next(index);
             double b = vertices[index].Bulge, sweep = 4 * Math.Atan(Math.Abs(b));
             Vector2d ch = p2 - p1, left = new Vector2d(-ch.Y, ch.X);
@@ -184,7 +137,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
 
         /// <summary>Enclosed area: the shoelace of the vertices, plus or minus the circular segment of each arc.</summary>
-        public override double Area
+        public double Area
         {
             get
             {
@@ -195,7 +148,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 {
                     Point2d p = vertices[i].P, q = Next(i);
                     a += ((p.X - o.X) * (q.Y - o.Y) - (q.X - o.X) * (p.Y - o.Y)) / 2;
-                    if (i < Segments && GetSegmentType(i) == SegmentType.Arc)
+                    if (IsArc(i))
                     {
                         CircularArc2d arc = GetArcSegment2dAt(i);
                         double t = arc.EndAngle;
@@ -213,7 +166,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 double l = 0;
                 for (int i = 0; i < Segments; i++)
                 {
-                    if (GetSegmentType(i) == SegmentType.Arc) { CircularArc2d arc = GetArcSegment2dAt(i); l += arc.Radius * arc.EndAngle; }
+                    if (IsArc(i)) { CircularArc2d arc = GetArcSegment2dAt(i); l += arc.Radius * arc.EndAngle; }
                     else l += GetPoint2dAt(i).GetDistanceTo(Next(i));
                 }
                 return l;
@@ -224,9 +177,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
         {
             get
             {
-                List<Point3d> pts = vertices.Select(v => new Point3d(v.P.X, v.P.Y, Elevation)).ToList();
+                List<Point3d> pts = Enumerable.Range(0, vertices.Count).Select(At).ToList();
                 for (int i = 0; i < Segments; i++)
-                    if (GetSegmentType(i) == SegmentType.Arc)
+                    if (IsArc(i))
                     {
                         CircularArc2d arc = GetArcSegment2dAt(i);
                         double a0 = (arc.StartPoint - arc.Center).Angle;
@@ -239,58 +192,43 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
     }
 
-    public class Circle : Curve
+    public class Circle : Entity
     {
-        public Circle() { }
-        public Circle(Point3d center, Vector3d normal, double radius) { Center = center; Normal = normal; Radius = radius; }
         internal override string DxfName => "CIRCLE";
         public Point3d Center { get; set; }
         public double Radius { get; set; }
-        public Vector3d Normal { get; set; } = Vector3d.ZAxis;
         public double Thickness { get; set; }
-        public double Diameter => 2 * Radius;
         public double Circumference => 2 * Math.PI * Radius;
-        public override double Area => Math.PI * Radius * Radius;
-        public override Point3d StartPoint { get => Center + new Vector3d(Radius, 0, 0); set { } }
-        public override Point3d EndPoint { get => StartPoint; set { } }
+        public double Area => Math.PI * Radius * Radius;
+        public Point3d StartPoint => Center + new Vector3d(Radius, 0, 0);
         public override Extents3d GeometricExtents => new Extents3d(Center - new Vector3d(Radius, Radius, 0), Center + new Vector3d(Radius, Radius, Thickness));
     }
 
-    public class Arc : Curve
+    public class Arc : Entity
     {
         private double start, end;
-        public Arc() { }
         public Arc(Point3d center, double radius, double startAngle, double endAngle) { Center = center; Radius = radius; StartAngle = startAngle; EndAngle = endAngle; }
-        public Arc(Point3d center, Vector3d normal, double radius, double startAngle, double endAngle) : this(center, radius, startAngle, endAngle) { Normal = normal; }
         internal override string DxfName => "ARC";
         private static double Norm(double a) { a %= 2 * Math.PI; return a < 0 ? a + 2 * Math.PI : a; }
         public Point3d Center { get; set; }
         public double Radius { get; set; }
-        public Vector3d Normal { get; set; } = Vector3d.ZAxis;
-        public double Thickness { get; set; }
         public double StartAngle { get => start; set => start = Norm(value); }
         public double EndAngle { get => end; set => end = Norm(value); }
         public double TotalAngle { get { double t = Norm(end - start); return t == 0 ? 2 * Math.PI : t; } }
         public double Length => Radius * TotalAngle;
         private Point3d At(double a) => new Point3d(Center.X + Radius * Math.Cos(a), Center.Y + Radius * Math.Sin(a), Center.Z);
-        public override Point3d StartPoint { get => At(start); set { } }
-        public override Point3d EndPoint { get => At(end); set { } }
-        public override double Area => Radius * Radius * (TotalAngle - Math.Sin(TotalAngle)) / 2;
+        public Point3d EndPoint => At(end);
         public override Extents3d GeometricExtents => Bounds(ArcPoints(Center.Convert2d(), Radius, start, TotalAngle, Center.Z));
     }
 
-    public class Line : Curve
+    public class Line : Entity
     {
         public Line() { }
         public Line(Point3d pointer1, Point3d pointer2) { StartPoint = pointer1; EndPoint = pointer2; }
         internal override string DxfName => "LINE";
-        public override Point3d StartPoint { get; set; }
-        public override Point3d EndPoint { get; set; }
-        public double Thickness { get; set; }
-        public Vector3d Normal { get; set; } = Vector3d.ZAxis;
-        public Vector3d Delta => EndPoint - StartPoint;
-        public double Length => Delta.Length;
-        public double Angle => new Vector2d(Delta.X, Delta.Y).Angle;
+        public Point3d StartPoint { get; set; }
+        public Point3d EndPoint { get; set; }
+        public double Length => (EndPoint - StartPoint).Length;
         public override Extents3d GeometricExtents => Bounds(new[] { StartPoint, EndPoint });
     }
 
@@ -300,45 +238,33 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public DBPoint(Point3d position) { Position = position; }
         internal override string DxfName => "POINT";
         public Point3d Position { get; set; }
-        public double Thickness { get; set; }
         public override Extents3d GeometricExtents => new Extents3d(Position, Position);
     }
 
     public class DBText : Entity
     {
         private Point3d position;
-        public DBText() { }
         internal override string DxfName => "TEXT";
         public string TextString { get; set; } = "";
         public double Height { get; set; } = 2.5;
         public double Rotation { get; set; }
-        public double WidthFactor { get; set; } = 1;
-        public double Oblique { get; set; }
-        public double Thickness { get; set; }
         public TextHorizontalMode HorizontalMode { get; set; }
         public TextVerticalMode VerticalMode { get; set; }
         public Point3d AlignmentPoint { get; set; }
-        public bool IsDefaultAlignment => HorizontalMode == TextHorizontalMode.TextLeft && VerticalMode == TextVerticalMode.TextBase;
 
         /// <summary>Approximate width: 0.6 of the height per character.</summary>
-        private double TextWidth => (TextString ?? "").Length * Height * 0.6 * WidthFactor;
-        private double Fx => HorizontalMode == TextHorizontalMode.TextCenter || HorizontalMode == TextHorizontalMode.TextMid ? 0.5 : HorizontalMode == TextHorizontalMode.TextRight ? 1 : 0;
-        private double Fy => HorizontalMode == TextHorizontalMode.TextMid || VerticalMode == TextVerticalMode.TextVerticalMid ? 0.5 : VerticalMode == TextVerticalMode.TextTop ? 1 : 0;
+        private double TextWidth => (TextString ?? "").Length * Height * 0.6;
 
         /// <summary>The left baseline point; for a justified text it follows from the alignment point.</summary>
         public Point3d Position
         {
-            get => IsDefaultAlignment ? position : Corner;
-            set => position = value;
-        }
-
-        private Point3d Corner
-        {
             get
             {
-                double x = -Fx * TextWidth, y = -Fy * Height, c = Math.Cos(Rotation), s = Math.Sin(Rotation);
+                if (HorizontalMode == TextHorizontalMode.TextLeft && VerticalMode == TextVerticalMode.TextBase) return position;
+                double x = -(int)HorizontalMode / 2.0 * TextWidth, y = -(VerticalMode == TextVerticalMode.TextTop ? 1 : VerticalMode == TextVerticalMode.TextVerticalMid ? 0.5 : 0) * Height, c = Math.Cos(Rotation), s = Math.Sin(Rotation);
                 return new Point3d(AlignmentPoint.X + x * c - y * s, AlignmentPoint.Y + x * s + y * c, AlignmentPoint.Z);
             }
+            set => position = value;
         }
 
         public override Extents3d GeometricExtents => Box(Position, TextWidth, Height, 0, 0, Rotation);
@@ -352,14 +278,13 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public class MText : Entity
     {
-        public MText() { }
         internal override string DxfName => "MTEXT";
         public string Contents { get; set; } = "";
         public Point3d Location { get; set; }
         public double TextHeight { get; set; } = 2.5;
         public double Width { get; set; }
         public double Rotation { get; set; }
-        public AttachmentPoint Attachment { get; set; } = AttachmentPoint.TopLeft;
+        public AttachmentPoint Attachment => AttachmentPoint.TopLeft;
 
         /// <summary>The contents without formatting codes; \P paragraphs become line breaks.</summary>
         public string Text
@@ -377,65 +302,17 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public double ActualHeight => TextHeight * (1 + (Lines.Length - 1) * 5.0 / 3);
         public double ActualWidth { get { double w = Lines.Max(l => l.Length) * TextHeight * 0.6; return Width > 0 ? Math.Min(w, Width) : w; } }
 
-        public override Extents3d GeometricExtents
-        {
-            get
-            {
-                int a = (int)Attachment - 1;
-                return Box(Location, ActualWidth, ActualHeight, (a % 3) / 2.0, 1 - (a / 3) / 2.0, Rotation);
-            }
-        }
+        /// <summary>The box hangs from Location (its top left corner).</summary>
+        public override Extents3d GeometricExtents => Box(Location, ActualWidth, ActualHeight, 0, 1, Rotation);
     }
 
-    public class AttributeCollection : IEnumerable<ObjectId>
-    {
-        private readonly BlockReference owner;
-        private readonly List<ObjectId> ids = new List<ObjectId>();
-        internal AttributeCollection(BlockReference owner) { this.owner = owner; }
-        public int Count => ids.Count(i => !i.IsErased);
-
-        public ObjectId AppendAttribute(AttributeReference attributeToAdd)
-        {
-            if (owner.Database == null) throw new AcException(ErrorStatus.NotInDatabase);
-            ObjectId id = owner.Database.Register(attributeToAdd, owner.ObjectId, () => ids.Remove(attributeToAdd.ObjectId));
-            ids.Add(id);
-            return id;
-        }
-
-        public IEnumerator<ObjectId> GetEnumerator() => ids.Where(i => !i.IsErased).ToList().GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
-    }
-
+    /// <summary>A block insertion (nothing here makes one; the plug-in reads them).</summary>
     public class BlockReference : Entity
     {
-        public BlockReference(Point3d position, ObjectId blockTableRecord)
-        {
-            Position = position;
-            BlockTableRecord = blockTableRecord;
-            AttributeCollection = new AttributeCollection(this);
-        }
         internal override string DxfName => "INSERT";
         public Point3d Position { get; set; }
         public ObjectId BlockTableRecord { get; set; }
-        public double Rotation { get; set; }
-        public AttributeCollection AttributeCollection { get; }
-        public string Name => BlockTableRecord.IsNull ? "" : ((SymbolTableRecord)BlockTableRecord.obj).Name;
-
-        /// <summary>The block's entities moved to the insertion point (rotation and scale not applied).</summary>
-        public override Extents3d GeometricExtents
-        {
-            get
-            {
-                List<Point3d> pts = new List<Point3d> { Position };
-                if (!BlockTableRecord.IsNull)
-                    foreach (ObjectId id in (global::Autodesk.AutoCAD.DatabaseServices.BlockTableRecord)BlockTableRecord.obj)
-                    {
-                        Extents3d e = ((Entity)id.obj).GeometricExtents;
-                        pts.Add(e.MinPoint + (Position - Point3d.Origin));
-                        pts.Add(e.MaxPoint + (Position - Point3d.Origin));
-                    }
-                return Bounds(pts);
-            }
-        }
+        public List<ObjectId> AttributeCollection { get; } = new List<ObjectId>();
+        public override Extents3d GeometricExtents => new Extents3d(Position, Position);
     }
 }

@@ -1,5 +1,5 @@
 # Stand-in for the map server (GeoServer WMS) and the municipality's web files: answers WMS GetMap with a blank PNG
-# of the requested size and serves files/ by path (a "?cartilla=NAME" query on a folder serves NAME.xml in it).
+# of the requested size, and a "?cartilla=NAME" query on a folder of files/ with NAME.xml in it.
 import os, struct, sys, zlib
 from http.server import HTTPServer, BaseHTTPRequestHandler
 from urllib.parse import urlsplit, parse_qsl, unquote
@@ -16,19 +16,14 @@ class Handler(BaseHTTPRequestHandler):
     def do_GET(self):
         url = urlsplit(self.path)
         q = {k.upper(): v for k, v in parse_qsl(url.query)}
-        path = os.path.normpath(os.path.join(FILES, unquote(url.path).lstrip("/")))
         if url.path.lower().endswith("/wms") and q.get("REQUEST", "").lower() == "getmap":
             body, kind = png(int(q.get("WIDTH", 256)), int(q.get("HEIGHT", 256))), "image/png"
-        elif path.startswith(FILES) and os.path.isdir(path) and q:
-            path = os.path.join(path, os.path.basename(next(iter(q.values()))) + ".xml")
-            body, kind = None, "text/xml"
         else:
-            body, kind = None, {".xml": "text/xml", ".pdf": "application/pdf", ".html": "text/html"}.get(os.path.splitext(path)[1], "application/octet-stream")
-        if body is None:
-            if not path.startswith(FILES) or not os.path.isfile(path):
+            path = os.path.join(FILES, unquote(url.path).strip("/"), os.path.basename(q.get("CARTILLA", "")) + ".xml")
+            if ".." in path or not os.path.isfile(path):
                 return self.send_error(404)
             with open(path, "rb") as f:
-                body = f.read()
+                body, kind = f.read(), "text/xml"
         self.send_response(200)
         self.send_header("Content-Type", kind)
         self.send_header("Content-Length", str(len(body)))
