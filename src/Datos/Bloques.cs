@@ -107,12 +107,6 @@ namespace BRIVINO.Catastro.Datos
             Attributos[key] = value;
         }
 
-        public string GetAttribute(string key)
-        {
-            string value;
-            return Attributos.TryGetValue(key, out value) ? value : null;
-        }
-
         public void RoundValues(int decimales)
         {
             foreach (ItemBloques item in Items) item.RoundValues(decimales);
@@ -220,12 +214,6 @@ namespace BRIVINO.Catastro.Datos
         public void SetAttribute(string key, string value)
         {
             Attributos[key] = value;
-        }
-
-        public string GetAttribute(string key)
-        {
-            string value;
-            return Attributos.TryGetValue(key, out value) ? value : null;
         }
 
         public decimal SumarValores()

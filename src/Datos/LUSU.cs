@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Text;
-using System.Xml;
 using System.Xml.Serialization;
 
 namespace BRIVINO.Catastro.Datos
@@ -84,45 +82,22 @@ namespace BRIVINO.Catastro.Datos
 
         public static LUSUCartilla ImportarCartilla(string archivo, StringBuilder mensajes)
         {
-            try
-            {
-                using (FileStream fs = File.OpenRead(archivo))
-                    return ImportarCartilla(fs, mensajes);
-            }
-            catch (Exception ex)
-            {
-                mensajes.AppendLine(ex.Message);
-                return null;
-            }
+            using (FileStream fs = File.OpenRead(archivo))
+                return ImportarCartilla(fs, mensajes);
         }
 
         /// <summary>Lee la cartilla; si el XML no es valido devuelve null y el motivo en mensajes.</summary>
         public static LUSUCartilla ImportarCartilla(Stream datos, StringBuilder mensajes)
         {
-            Cartilla cartilla;
             try
             {
-                using (XmlReader r = XmlReader.Create(datos))
-                {
-                    if (!lector.CanDeserialize(r))
-                    {
-                        mensajes.AppendLine("El documento no es una cartilla (se espera el elemento 'cartilla').");
-                        return null;
-                    }
-                    cartilla = (Cartilla)lector.Deserialize(r);
-                }
+                return new LUSUCartilla { Cartilla = (Cartilla)lector.Deserialize(datos) };
             }
-            catch (Exception ex)
+            catch (InvalidOperationException ex)
             {
                 mensajes.AppendLine("XML de cartilla no valido: " + (ex.InnerException ?? ex).Message);
                 return null;
             }
-            int errores = mensajes.Length;
-            if (string.IsNullOrWhiteSpace(cartilla.patron))
-                mensajes.AppendLine("La cartilla no indica el patron de asentamiento.");
-            foreach (ParametroCartilla p in cartilla.parametro.Where(p => string.IsNullOrWhiteSpace(p.nombre)))
-                mensajes.AppendLine("La cartilla tiene un parametro sin nombre.");
-            return mensajes.Length > errores ? null : new LUSUCartilla { Cartilla = cartilla };
         }
     }
 

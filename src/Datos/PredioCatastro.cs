@@ -157,7 +157,6 @@ namespace BRIVINO.Catastro.Datos
             {
                 if (tabla != null) tabla.NumeroBloques = numero;
             }
-            if (Bloques != null) Bloques.RemoveAll(b => b.Numero > numero);
         }
 
         public static bool RequiereLote(TipoRegistroPredio tipo)
@@ -302,7 +301,6 @@ namespace BRIVINO.Catastro.Datos
     }
 
     /// <summary>Superficie de un tipo de area identificada, para guardar ListaAreas en XML.</summary>
-    [Serializable]
     public class AreaPredio
     {
         public TipoAreaPredio Tipo { get; set; }

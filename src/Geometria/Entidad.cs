@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Xml.Serialization;
 
 namespace BRIVINO.Catastro.Geometria
@@ -8,7 +7,6 @@ namespace BRIVINO.Catastro.Geometria
     /// <summary>
     /// Par clave/valor de un atributo, la forma XML de Entidad.Attributos
     /// </summary>
-    [Serializable]
     public class Atributo
     {
         [XmlAttribute]
@@ -38,12 +36,8 @@ namespace BRIVINO.Catastro.Geometria
         [XmlArray("Attributos"), XmlArrayItem("Atributo")]
         public Atributo[] AttributosXml
         {
-            get { return attributos.Select(kv => new Atributo { Key = kv.Key, Value = kv.Value }).ToArray(); }
-            set
-            {
-                attributos = new Dictionary<string, string>();
-                if (value != null) foreach (Atributo a in value) attributos[a.Key] = a.Value;
-            }
+            get { return Datos.XmlAtributos.Desde(attributos); }
+            set { attributos = Datos.XmlAtributos.Hacia(value); }
         }
 
         /// <summary>

@@ -6,7 +6,6 @@ namespace BRIVINO.Catastro.Geometria
     /// <summary>
     /// Rectangulo envolvente; vacio hasta el primer Extend
     /// </summary>
-    [Serializable]
     public class Envelope
     {
         private bool vacio = true;
