@@ -102,7 +102,7 @@ namespace BRIVINO.Catastro.Formulario
 				if (predioMem.Attributos.ContainsKey("ArchivoFuente")) {
 					archivoFuente = predioMem.Attributos["ArchivoFuente"];
 				}
-				else if (string.IsNullOrWhiteSpace(modelName)) {
+				else if (!string.IsNullOrWhiteSpace(modelName)) {
 					archivoFuente = modelName + ".dwg";
 				} else { // nombre basado en la huella de tiempo
 					// Timestamp names have second resolution, for example "20240101093005.dwg".
