@@ -437,6 +437,7 @@ namespace BRIVINO.Catastro.Formulario
                 // The pages are cleared before reuse so a document from a previous survey sheet
                 // print is not shown for this parcel.
                 frmprintlev.PaginasFormulario = null;
+				frmprintlev.SetPredio(predioMem);
 				
                 string docname = doc.Name ?? "Drawing.dwg";
                 string modelName = docname.ToLower().EndsWith(".dwg") ? docname.Substring(0, doc.Name.Length-4) : docname;
@@ -455,7 +456,6 @@ namespace BRIVINO.Catastro.Formulario
 					}
 				}
 
-				frmprintlev.SetPredio(predioMem);
 				
                 frmprintlev.PaginasFormulario.DocumentName = fileinfo.Name;
                 string valWmsSrv = getConfigValue("UrlGeoServer") ?? "http://mapas.example/geoserver";

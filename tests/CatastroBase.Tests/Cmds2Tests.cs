@@ -131,11 +131,12 @@ namespace CatastroBase.Tests
         public void VistasPreviasDeFichaYLevantamiento()
         {
             Acad acad = Lote();
+            acad.Dialogo(f => { ((FrmMetadatos)f).GridAtributos.Rows.Add("ESCALA_UBICACION", "2000"); ((FrmMetadatos)f).btnAceptar.PerformClick(); }).Run("C_METADATOS");
             List<string> vistas = new List<string>();
             Action<Form> ver = f =>
             {
                 string doc = f is FrmImprimirFicha fi ? fi.DocumentoFicha.GetType().Name + " " + fi.DocumentoFicha.DocumentName
-                    : ((FrmImprimirLev)f).PaginasFormulario.DocumentName + " " + ((FrmImprimirLev)f).PaginasFormulario.UrlWmsService;
+                    : ((FrmImprimirLev)f).PaginasFormulario.DocumentName + " 1:" + ((FrmImprimirLev)f).PaginasFormulario.EscalaUbicacion + " " + ((FrmImprimirLev)f).PaginasFormulario.UrlWmsService;
                 if (f is FrmImprimirLev fl && fl.PaginasFormulario.CapasReferencias != null)
                     doc += " " + fl.PaginasFormulario.BBoxRef + " " + string.Join(",", fl.PaginasFormulario.CapasReferencias.Select(c => c.LayerName + ":" + c.Entidades.Count));
                 vistas.Add(f.Text + " | " + doc + " | " + PaginasVista(f));
@@ -146,8 +147,8 @@ namespace CatastroBase.Tests
             Assert.Equal(new[]
             {
                 "Vista Previa 'Lote1' | XFichaUnifamiliar Lote1 | 1",
-                "Imprimir 'Lote1' | Lote1 http://127.0.0.1:18080/geoserver/wms? | 1",
-                "Imprimir 'Lote1' | Lote1 http://127.0.0.1:18080/geoserver/wms? -30,-10,50,25 LOTES_REF:2 | 1",
+                "Imprimir 'Lote1' | Lote1 1:2000 http://127.0.0.1:18080/geoserver/wms? | 1",
+                "Imprimir 'Lote1' | Lote1 1:2000 http://127.0.0.1:18080/geoserver/wms? -30,-10,50,25 LOTES_REF:2 | 1",
             }, vistas);
 
             Size mapa = Size.Empty;
@@ -282,13 +283,17 @@ namespace CatastroBase.Tests
         }
 
         [Fact]
-        public void SinParametrosSinRegistroYDialogoCancelado()
+        public void SinParametrosSinRegistroPolilineaAbiertaYDialogoCancelado()
         {
             Acad acad = new Acad(Path.Combine(dir, "Vacio.dwg"));
             Assert.Contains("Debe definir los parametros iniciales!", acad.Run("c_generar3d"));
             Assert.Contains("No se pudo recuperar los datos del Predio!", acad.Run("C_DESC_AREA_OTRA", "X"));
 
             acad = Lote();
+            acad.Run("PLINE", "14,2", "18,2", "18,10", "");   // abierta: c_generar3d la deja sin altura
+            string abierta = acad.Host.Ultimo.Handle.ToString();
+            Assert.Contains("La entidad 'Polyline' en la capa 'C_NIVEL_P_001' debe estar cerrada.", acad.Run("c_generar3d"));
+            Assert.Equal("0/0", Alturas(acad, abierta));
             acad.Dialogo(f => { ((FrmMetadatos)f).GridAtributos.Rows.Clear(); f.Close(); }).Run("C_METADATOS");
             Assert.True(Metadatos(acad).ContainsKey("PROFESIONAL_RESPONSABLE"));
             acad.Dialogo(f => Archivo(f, null)).Run("c_fichapdf");   // guardar cancelado: no se escribe nada
