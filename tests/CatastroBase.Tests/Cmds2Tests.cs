@@ -16,14 +16,16 @@ using Xunit;
 namespace CatastroBase.Tests
 {
     /// <summary>AcadCmds.3.cs and AcadCmds.4.cs: 3D model, print previews, PDF sheets, record attributes and settings.</summary>
-    public class Cmds2Tests
+    public class Cmds2Tests : IDisposable
     {
         private readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "cmds2-" + Guid.NewGuid().ToString("N"))).FullName;
 
+        public void Dispose() => Directory.Delete(dir, true);
+
         /// <summary>A drawing in its own folder with c_iniciar done, the lot and a floor-1 block drawn.</summary>
-        private Acad Lote(int pisos = 1, int sotanos = 0)
+        private Acad Lote()
         {
-            Acad acad = new Acad(Path.Combine(dir, "Lote1.dwg")).Iniciar(TipoRegistroPredio.Construccion, 1, pisos, sotanos);
+            Acad acad = new Acad(Path.Combine(dir, "Lote1.dwg")).Iniciar(TipoRegistroPredio.Construccion, 1, 1, 0);
             Pline(acad, "C_LOTE", "0,0", "20,0", "20,15", "0,15");
             Pline(acad, "C_NIVEL_P_001", "2,2", "12,2", "12,10", "2,10");
             return acad;
