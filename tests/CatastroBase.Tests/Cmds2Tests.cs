@@ -16,11 +16,10 @@ using Xunit;
 namespace CatastroBase.Tests
 {
     /// <summary>AcadCmds.3.cs and AcadCmds.4.cs: 3D model, print previews, PDF sheets, record attributes and settings.</summary>
-    public class Cmds2Tests : IDisposable
+    public class Cmds2Tests
     {
+        /// <summary>A new folder per test (left in place: Mono's file dialog may keep it as its last folder).</summary>
         private readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "cmds2-" + Guid.NewGuid().ToString("N"))).FullName;
-
-        public void Dispose() => Directory.Delete(dir, true);
 
         /// <summary>A drawing in its own folder with c_iniciar done, the lot and a floor-1 block drawn.</summary>
         private Acad Lote()
