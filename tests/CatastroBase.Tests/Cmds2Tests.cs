@@ -61,17 +61,6 @@ namespace CatastroBase.Tests
             return File.Exists(log) ? File.ReadAllLines(log) : new string[0];
         }
 
-        /// <summary>Answers (null: cancels) a file dialog once Mono's folder listing thread has reached it: closing it first kills the run.</summary>
-        private static void Archivo(Form f, string ruta)
-        {
-            for (int i = 0; i < 20; i++)
-            {
-                Application.DoEvents();
-                Thread.Sleep(10);
-            }
-            if (ruta == null) f.Close(); else Acad.Archivo(f, ruta);
-        }
-
         private static int PaginasPdf(string archivo)
         {
             string pdf = File.ReadAllText(archivo);
@@ -158,9 +147,9 @@ namespace CatastroBase.Tests
 
             // c_imprimir: el registro exportado (con sus errores) se abre desde el archivo
             string fdrx = Path.Combine(dir, "Lote1.fdrx");
-            acad.Dialogo(f => ((FrmErrores)f).btnAceptar.PerformClick()).Dialogo(f => Archivo(f, fdrx)).Run("c_exportar");
+            acad.Dialogo(f => ((FrmErrores)f).btnAceptar.PerformClick()).Dialogo(f => Acad.Archivo(f, fdrx)).Run("c_exportar");
             vistas.Clear();
-            string salida = acad.Dialogo(f => Archivo(f, fdrx)).Dialogo(f => f.Close()).Dialogo(ver).Run("c_imprimir");
+            string salida = acad.Dialogo(f => Acad.Archivo(f, fdrx)).Dialogo(f => f.Close()).Dialogo(ver).Run("c_imprimir");
             Assert.Contains("[dialog: Errores y/o Advertencias Econtrados]", salida);
             Assert.Equal("Imprimir 'Lote1.fdrx' | XFichaUnifamiliar Lote1.fdrx | 1", vistas.Single());
         }
@@ -180,9 +169,9 @@ namespace CatastroBase.Tests
             Assert.Equal(2, paginas);   // dos fotos por pagina
 
             string ficha = Path.Combine(dir, "Ficha.pdf"), fotosPdf = Path.Combine(dir, "Fotos.pdf"), mapa = Path.Combine(dir, "Mapa.png");
-            acad.Dialogo(f => Archivo(f, ficha)).Run("c_fichapdf");
-            acad.Dialogo(f => Archivo(f, fotosPdf)).Run("c_fotospdf");
-            Assert.Contains("Se guardo el mapa como imagen en: \"" + mapa + "\"", acad.Dialogo(f => Archivo(f, mapa)).Run("c_mapafichaimg"));
+            acad.Dialogo(f => Acad.Archivo(f, ficha)).Run("c_fichapdf");
+            acad.Dialogo(f => Acad.Archivo(f, fotosPdf)).Run("c_fotospdf");
+            Assert.Contains("Se guardo el mapa como imagen en: \"" + mapa + "\"", acad.Dialogo(f => Acad.Archivo(f, mapa)).Run("c_mapafichaimg"));
             Assert.Equal(1, PaginasPdf(ficha));
             Assert.Equal(2, PaginasPdf(fotosPdf));
             using (Bitmap b = new Bitmap(mapa)) Assert.Equal(new Size(880, 732), b.Size);   // 149 x 124 mm a 150 dpi
@@ -297,7 +286,7 @@ namespace CatastroBase.Tests
             Assert.Equal("0/0", Alturas(acad, abierta));
             acad.Dialogo(f => { ((FrmMetadatos)f).GridAtributos.Rows.Clear(); f.Close(); }).Run("C_METADATOS");
             Assert.True(Metadatos(acad).ContainsKey("PROFESIONAL_RESPONSABLE"));
-            acad.Dialogo(f => Archivo(f, null)).Run("c_fichapdf");   // guardar cancelado: no se escribe nada
+            acad.Dialogo(f => Acad.Archivo(f, null)).Run("c_fichapdf");   // guardar cancelado: no se escribe nada
             Assert.Empty(Directory.GetFiles(dir, "*.pdf"));
         }
     }

@@ -192,7 +192,6 @@ namespace CatastroBase.Tests
             string texto = Entidades(acad).Last();
             Assert.Contains("Layer: C_REFERENCIAS", texto);
             Assert.Matches(@"contents ""Departamento 1\r?\nPH-1\r?\nPiso 1\r?\nSup\. 1,234\.50 m2", texto);
-            Directory.Delete(dir, true);
         }
 
         [Fact]

@@ -107,9 +107,20 @@ namespace CatastroBase.Tests
             return this;
         }
 
-        /// <summary>Answers an Open/SaveFileDialog (Mono draws it as its own form) with a path, and accepts it.</summary>
+        /// <summary>Answers an Open/SaveFileDialog (Mono draws it as its own form) with a path and accepts it; null cancels it.</summary>
         public static void Archivo(Form f, string ruta)
         {
+            // Mono lists the dialog's folder on a thread of its own: answering before it is done breaks the run.
+            for (int i = 0; i < 20; i++)
+            {
+                Application.DoEvents();
+                Thread.Sleep(10);
+            }
+            if (ruta == null)
+            {
+                f.Close();
+                return;
+            }
             const BindingFlags F = BindingFlags.Instance | BindingFlags.NonPublic;
             object dlg = f.GetType().GetField("owner", F).GetValue(f);
             ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", F).GetValue(dlg)).Text = ruta;
