@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Windows.Forms;
 using BRIVINO.Catastro.Controles;
 using BRIVINO.Catastro.Datos;
 using BRIVINO.Catastro.Geometria;
@@ -127,6 +128,14 @@ namespace CatastroBase.Tests
             }).Run("c_vacio", vacio);
             Assert.Contains("Se identificaron 'Vacio' poligonos como vacío.", salida);
             Assert.Contains("Xrecord CATASTRO_TIPO_POLIGONO: (1 Vacio) (90 1)", acad.Run("LIST", vacio));
+            // superficies del bloque: el arco suma su segmento circular (200 + 50 pi) y el vacio resta (400 - 36)
+            string[] sup = null;
+            acad.Dialogo(f => f.Close()).Dialogo(f =>   // el aviso de la polilinea abierta, luego los bloques
+            {
+                sup = ((FrmBloques)f).GridSuperficies.Rows.Cast<DataGridViewRow>().Select(r => r.Cells[0].Value + "=" + r.Cells[1].Value).ToArray();
+                f.Close();
+            }).Run("c_datosbloque");
+            Assert.Equal(new[] { "C_NIVEL_P_001=357.08", "C_NIVEL_P_002=364" }, sup);
 
             // 10,15 esta en el arco del nivel 1 y en el nivel 2; 5,15 ademas en el vacio; 18,18 fuera del arco
             salida = acad.Run("c_textotipopiso", "10,15") + acad.Run("c_textotipopiso", "5,15") + acad.Run("c_textotipopiso", "18,18");
