@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
@@ -118,23 +117,7 @@ namespace BRIVINO.Catastro.Controles
             marco.Controls.Add(tabla);
             marco.Controls.Add(barra);
             frm.Controls.Add(marco);
-            frm.Load += delegate { Nombrar(frm); };
             return tabla;
-        }
-
-        /// <summary>
-        /// Da a cada control publico (campo) el nombre del campo, tambien dentro de los controles
-        /// de grupo, para que se pueda buscar por nombre.
-        /// </summary>
-        public static void Nombrar(Control padre)
-        {
-            foreach (FieldInfo fi in padre.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
-            {
-                Control c = fi.GetValue(padre) as Control;
-                if (c == null) continue;
-                if (string.IsNullOrEmpty(c.Name)) c.Name = fi.Name;
-                if (c is CtrlGrupo) Nombrar(c);
-            }
         }
 
         public static Button Boton(Control padre, string texto, DialogResult resultado)
@@ -205,7 +188,6 @@ namespace BRIVINO.Catastro.Controles
         /// </summary>
         public static void LlenarNiveles(CheckedListBox lista, int nivelMin, int nivelMax)
         {
-            lista.Items.Clear();
             for (int i = nivelMin; i <= nivelMax; i++)
             {
                 if (i != 0) lista.Items.Add(BRIVINO.Catastro.Datos.CapaDibujo.NombreCapa(i));

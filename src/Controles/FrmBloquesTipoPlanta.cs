@@ -1,4 +1,3 @@
-using System;
 using System.Windows.Forms;
 using BRIVINO.Catastro.Datos;
 
@@ -18,9 +17,6 @@ namespace BRIVINO.Catastro.Controles
             TableLayoutPanel t = FormUtil.Dialogo(this, "Superficies por Tipo de Planta", out btnAceptar, out cancelar);
             GridTipoPlanta = FormUtil.Fila(t, null, new GridBloques());
             GridTipoPlanta.Size = new System.Drawing.Size(640, 320);
-            // solo informa: Aceptar tambien responde a Escape
-            cancelar.Visible = false;
-            CancelButton = btnAceptar;
         }
 
         public void SetItemsCollection(BloqueCollection tabla)

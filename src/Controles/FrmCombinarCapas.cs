@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 
@@ -31,7 +30,6 @@ namespace BRIVINO.Catastro.Controles
 
         public void SetCapasDibujo(List<string> capas)
         {
-            CmbCapaDibujo.Items.Clear();
             foreach (string c in capas) CmbCapaDibujo.Items.Add(c);
             if (CmbCapaDibujo.Items.Count > 0) CmbCapaDibujo.SelectedIndex = 0;
         }

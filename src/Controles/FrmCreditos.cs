@@ -1,4 +1,3 @@
-using System;
 using System.Reflection;
 using System.Windows.Forms;
 
@@ -17,9 +16,6 @@ namespace BRIVINO.Catastro.Controles
             Label lbl = FormUtil.Fila(t, null, new Label());
             lbl.AutoSize = true;
             lbl.Text = "Formulario de Registro Catastral\r\n" + an.Name + " version " + an.Version;
-            // solo informa: Aceptar tambien responde a Escape
-            cancelar.Visible = false;
-            CancelButton = aceptar;
         }
     }
 }

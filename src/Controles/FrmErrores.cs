@@ -1,4 +1,3 @@
-using System;
 using System.Text;
 using System.Windows.Forms;
 
@@ -37,7 +36,6 @@ namespace BRIVINO.Catastro.Controles
 
         public bool ModoInfo
         {
-            get { return btnAceptar.DialogResult == DialogResult.OK; }
             set
             {
                 btnAceptar.DialogResult = value ? DialogResult.OK : DialogResult.Yes;

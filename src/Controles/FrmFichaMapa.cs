@@ -1,5 +1,3 @@
-using System;
-using System.Drawing;
 using System.Windows.Forms;
 using BRIVINO.Catastro.Datos;
 using FDRCReporte;

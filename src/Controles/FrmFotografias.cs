@@ -75,15 +75,7 @@ namespace BRIVINO.Catastro.Controles
             if (PicFoto.Image != null) PicFoto.Image.Dispose();
             PicFoto.Image = null;
             TxtDescripcion.Text = foto == null ? "" : foto.Descripcion;
-            if (foto == null || foto.Imagen == null) return;
-            try
-            {
-                PicFoto.Image = Image.FromStream(new MemoryStream(foto.Imagen));
-            }
-            catch (ArgumentException)
-            {
-                // no es una imagen reconocible: queda sin vista previa
-            }
+            if (foto != null && foto.Imagen != null) PicFoto.Image = Image.FromStream(new MemoryStream(foto.Imagen));
         }
 
         private void Agregar(ItemFoto foto)
@@ -103,15 +95,10 @@ namespace BRIVINO.Catastro.Controles
             LstFotos.SelectedIndex = LstFotos.Items.Count - 1;
         }
 
-        /// <summary>Muestra las fotos; con soloLectura no se agregan, quitan ni describen.</summary>
         public void SetListaFotos(List<ItemFoto> fotos, bool soloLectura)
         {
-            LstFotos.Items.Clear();
             if (fotos != null) foreach (ItemFoto foto in fotos) Agregar(foto);
             if (LstFotos.Items.Count > 0) LstFotos.SelectedIndex = 0;
-            btnAgregar.Enabled = !soloLectura;
-            btnQuitar.Enabled = !soloLectura;
-            TxtDescripcion.ReadOnly = soloLectura;
         }
 
         public List<ItemFoto> Fotografias

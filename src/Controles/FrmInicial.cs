@@ -168,16 +168,9 @@ namespace BRIVINO.Catastro.Controles
         {
             set
             {
-                if (string.IsNullOrEmpty(value) || !System.IO.File.Exists(value)) return;
+                if (value == null) return;
                 InitParams ip = new InitParams();
-                try
-                {
-                    InitParams.UpdateInitParamsFromPredio(ip, PredioCatastro.FromFile(value));
-                }
-                catch (Exception)
-                {
-                    return; // un archivo ilegible no aporta datos por defecto
-                }
+                InitParams.UpdateInitParamsFromPredio(ip, PredioCatastro.FromFile(value));
                 LlenarVacio(TxtProfesional, ip.ProfesionalResponsable);
                 LlenarVacio(TxtNroRegistro, ip.NroRegistroProfesional);
                 LlenarVacio(TxtTelefono, ip.Telefono);

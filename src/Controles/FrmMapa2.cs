@@ -1,4 +1,3 @@
-using System;
 using System.Globalization;
 using System.Windows.Forms;
 using BRIVINO.Catastro.Datos;
@@ -12,9 +11,6 @@ namespace BRIVINO.Catastro.Controles
     /// </summary>
     public class FrmMapa2 : Form
     {
-        /// <summary>Escala de ubicacion cuando el registro no tiene una.</summary>
-        public const int ESCALA_UBICACION = 5000;
-
         public NumericUpDown NumEscala;
         public PictureBox PicMapa;
         public Button btnAceptar;
@@ -27,7 +23,7 @@ namespace BRIVINO.Catastro.Controles
             TableLayoutPanel t = FormUtil.Dialogo(this, "Plano del Predio", out btnAceptar, out btnCancelar);
             NumEscala = FormUtil.Fila(t, "Escala de ubicación 1:", FormUtil.Numero(50, 1000000));
             NumEscala.Increment = 500;
-            NumEscala.Value = ESCALA_UBICACION;
+            NumEscala.Value = 5000; // cuando el registro no tiene escala de ubicacion
             PicMapa = FormUtil.Fila(t, null, new PictureBox());
             PicMapa.SizeMode = PictureBoxSizeMode.AutoSize;
             NumEscala.ValueChanged += delegate { Dibujar(); };
@@ -35,7 +31,6 @@ namespace BRIVINO.Catastro.Controles
 
         private void Dibujar()
         {
-            if (predio == null) return;
             if (PicMapa.Image != null) PicMapa.Image.Dispose();
             PicMapa.Image = DrawUtil.MapaToImage(predio, 96, 124f, (int)NumEscala.Value, true, true, true);
         }
@@ -44,9 +39,8 @@ namespace BRIVINO.Catastro.Controles
         {
             this.predio = predio;
             decimal escala;
-            if (decimal.TryParse(predio.GetAttribute("ESCALA_UBICACION"), NumberStyles.Number, CultureInfo.InvariantCulture, out escala)
-                && escala >= NumEscala.Minimum && escala <= NumEscala.Maximum)
-                NumEscala.Value = Math.Round(escala);
+            if (decimal.TryParse(predio.GetAttribute("ESCALA_UBICACION"), NumberStyles.Number, CultureInfo.InvariantCulture, out escala))
+                NumEscala.Value = escala;
             Dibujar();
         }
 

@@ -25,7 +25,6 @@ namespace BRIVINO.Catastro.Controles
 
         public void SetValues(Dictionary<string, string> valores)
         {
-            GridAtributos.Rows.Clear();
             foreach (KeyValuePair<string, string> kv in valores) GridAtributos.Rows.Add(kv.Key, kv.Value);
         }
 

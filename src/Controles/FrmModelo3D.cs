@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
@@ -17,7 +16,7 @@ namespace BRIVINO.Catastro.Controles
     public class FrmModelo3D : Form
     {
         /// <summary>Altura de un nivel sin altura propia, de una terraza y de un area verde.</summary>
-        public const double ALTURA_PISO = 2.70, ALTURA_TERRAZA = 0.90, ALTURA_AVL = 0.30;
+        private const double ALTURA_PISO = 2.70, ALTURA_TERRAZA = 0.90, ALTURA_AVL = 0.30;
 
         public DataGridView GridAlturas;
         public Button btnVerModelo;
@@ -27,7 +26,7 @@ namespace BRIVINO.Catastro.Controles
         private PredioCatastro predio;
         private string archivoFuente;
         private BloqueCollection alturas;
-        private List<string> archivosCreados = new List<string>();
+        private string archivoModelo;
 
         public FrmModelo3D()
         {
@@ -43,12 +42,7 @@ namespace BRIVINO.Catastro.Controles
             btnVerModelo = FormUtil.Boton(botones, "Ver modelo", DialogResult.None);
             FormUtil.Fila(t, null, botones);
             btnVerModelo.Click += delegate { Process.Start("explorer", "\"" + CrearModelo() + "\""); };
-            FormClosed += delegate
-            {
-                if (!BorrarArchivosCreados) return;
-                foreach (string archivo in archivosCreados) File.Delete(archivo);
-                archivosCreados.Clear();
-            };
+            FormClosed += delegate { if (BorrarArchivosCreados && archivoModelo != null) File.Delete(archivoModelo); };
         }
 
         /// <summary>Al cerrar se borran los archivos del modelo que el formulario creo.</summary>
@@ -59,8 +53,6 @@ namespace BRIVINO.Catastro.Controles
             this.predio = predio;
             this.archivoFuente = archivoFuente;
             alturas = predio.NivelBaseBloques != null ? predio.NivelBaseBloques.Clone() : BloqueCollection.BuildNivelesBase(predio.NumeroBloques);
-            GridAlturas.Rows.Clear();
-            GridAlturas.Columns.Clear();
             for (int b = 0; b < alturas.NumeroBloques; b++)
             {
                 GridAlturas.Columns.Add("B" + (b + 1), "Bloque " + (b + 1));
@@ -80,12 +72,7 @@ namespace BRIVINO.Catastro.Controles
         {
             for (int fila = 0; fila < alturas.Items.Count; fila++)
             {
-                for (int b = 0; b < alturas.NumeroBloques; b++)
-                {
-                    decimal v;
-                    object celda = GridAlturas[b, fila].Value;
-                    if (celda != null && decimal.TryParse(Convert.ToString(celda, CultureInfo.CurrentCulture), out v)) alturas[fila][b] = v;
-                }
+                for (int b = 0; b < alturas.NumeroBloques; b++) alturas[fila][b] = GridBloques.ValorCelda(GridAlturas[b, fila]);
             }
             return alturas;
         }
@@ -101,7 +88,7 @@ namespace BRIVINO.Catastro.Controles
         /// elevacion (nivel base del bloque mas las alturas de los niveles de abajo) con la altura de
         /// su nivel. Devuelve la ruta del archivo.
         /// </summary>
-        public string CrearModelo()
+        private string CrearModelo()
         {
             LeerAlturas();
             string nombre = Path.GetFileNameWithoutExtension(archivoFuente);
@@ -133,8 +120,7 @@ namespace BRIVINO.Catastro.Controles
                 }
             }
             File.WriteAllText(archivo, obj.ToString());
-            if (!archivosCreados.Contains(archivo)) archivosCreados.Add(archivo);
-            return archivo;
+            return archivoModelo = archivo;
         }
 
         private double Altura(string nivel, int bloque, double omision)

@@ -1,4 +1,3 @@
-using System;
 using System.Windows.Forms;
 
 namespace BRIVINO.Catastro.Controles
@@ -25,8 +24,8 @@ namespace BRIVINO.Catastro.Controles
 
         public void setValue(int valor, int maximo)
         {
-            NumBloque.Maximum = Math.Max(maximo, 0);
-            NumBloque.Value = Math.Max(0, Math.Min(valor, maximo));
+            NumBloque.Maximum = maximo;
+            NumBloque.Value = valor;
             btnAceptar.Enabled = NumBloque.Value > 0;
         }
 

@@ -134,10 +134,7 @@ namespace BRIVINO.Catastro.Controles
             LinkLabel l = new LinkLabel();
             l.Text = texto;
             l.AutoSize = true;
-            l.LinkClicked += delegate
-            {
-                if (!string.IsNullOrEmpty((string)l.Tag)) Process.Start("explorer", (string)l.Tag);
-            };
+            l.LinkClicked += delegate { Process.Start("explorer", (string)l.Tag); };
             tabla.Controls.Add(l);
             return l;
         }
@@ -161,7 +158,6 @@ namespace BRIVINO.Catastro.Controles
         /// <summary>Superficies del lote (descripcion, valor) para elegir el area de lote edificable.</summary>
         public void SetSuperficiesLote(Dictionary<string, double> superficies)
         {
-            CmbSuperficie.Items.Clear();
             foreach (KeyValuePair<string, double> s in superficies)
                 CmbSuperficie.Items.Add(new ItemLista(s.Value, s.Key + ": " + s.Value.ToString("N2")));
         }
@@ -190,7 +186,7 @@ namespace BRIVINO.Catastro.Controles
         }
 
         /// <summary>Toma los valores del dibujo (InitLUSUParams) y conserva los retiros editados.</summary>
-        public void ValoresDelDibujo()
+        private void ValoresDelDibujo()
         {
             if (initParams == null) return;
             decimal[] retiros = { NumRMEFrontal.Value, NumRMEFondo.Value, NumRMELateral1.Value, NumRMELateral2.Value };
@@ -215,18 +211,17 @@ namespace BRIVINO.Catastro.Controles
         public bool CartillaCambiada { get; private set; }
 
         /// <summary>Lee una cartilla XML; si no es valida se muestra el motivo y no cambia nada.</summary>
-        public bool CargarCartilla(string archivo)
+        private void CargarCartilla(string archivo)
         {
             StringBuilder msg = new StringBuilder();
             LUSUCartilla c = LUSUCartilla.ImportarCartilla(archivo, msg);
             if (c == null)
             {
                 MessageBox.Show(this, msg.ToString(), "Cartilla LUSU", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                return false;
+                return;
             }
             CartillaLUSU = c;
             CartillaCambiada = true;
-            return true;
         }
 
         /// <summary>Recalcula el resumen: superficies del dibujo, indices sobre el area del lote y normas de la cartilla.</summary>

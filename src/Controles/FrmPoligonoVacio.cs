@@ -1,4 +1,3 @@
-using System;
 using BRIVINO.Catastro.Geometria;
 
 namespace BRIVINO.Catastro.Controles

@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using System.IO;
 using System.Windows.Forms;
 using BRIVINO.Catastro.Datos;
 
@@ -122,7 +121,6 @@ namespace BRIVINO.Catastro.Controles
             ControlCodigoCat.SetCodigoCatastral(pred.CodigoCatastral);
             ControlDireccion.SetDireccion(pred.Direccion, pred.TipoRegistro);
             ControlPropietarios.SetPropietarios(pred.Propietarios);
-            ControlDerechosPropietario.ClearItems();
             if (pred.ListaDerechoProp != null)
                 foreach (DerechoPropietario d in pred.ListaDerechoProp) ControlDerechosPropietario.AddDerechoPropietario(d);
             ControlServicios.SetValue(pred.Servicios);
@@ -137,16 +135,8 @@ namespace BRIVINO.Catastro.Controles
 
         private void CompletarConDefecto()
         {
-            if (string.IsNullOrEmpty(defaultFdrc) || !File.Exists(defaultFdrc)) return;
-            PredioCatastro def;
-            try
-            {
-                def = PredioCatastro.FromFile(defaultFdrc);
-            }
-            catch (Exception)
-            {
-                return; // un archivo ilegible no aporta datos por defecto
-            }
+            if (defaultFdrc == null) return;
+            PredioCatastro def = PredioCatastro.FromFile(defaultFdrc);
             if (ControlDireccion.TxtNombreVia.Text.Trim().Length == 0 && def.Direccion != null)
                 ControlDireccion.SetDireccion(def.Direccion, predio.TipoRegistro);
             ServiciosPredio s = ControlServicios.GetValue();

@@ -1,4 +1,3 @@
-using System;
 using BRIVINO.Catastro.Datos;
 
 namespace BRIVINO.Catastro.Controles

@@ -23,8 +23,6 @@ namespace BRIVINO.Catastro.Controles
         /// </summary>
         public void SetTabla(BloqueCollection tabla, int nroBloques, bool editable, bool filasLibres)
         {
-            Rows.Clear();
-            Columns.Clear();
             Columns.Add("Descripcion", "Descripcion");
             for (int b = 1; b <= nroBloques; b++)
             {
@@ -98,7 +96,6 @@ namespace BRIVINO.Catastro.Controles
         /// </summary>
         public void SetValores(BloqueCollection tabla, int indiceBloque, bool editable, bool filasLibres)
         {
-            Rows.Clear();
             ReadOnly = !editable;
             AllowUserToAddRows = editable && filasLibres;
             AllowUserToDeleteRows = false;

@@ -145,7 +145,7 @@ namespace FDRCReporte
         /// centrado en el lote a 1:escala, o a la menor escala multiplo de 50 en que el lote cabe.
         /// Las referencias, si se dan, van debajo en gris.
         /// </summary>
-        public static double DibujarMapa(Graphics g, RectangleF marco, PredioCatastro predio, double escala, bool conMarco, bool conEscala, bool conNorte, IEnumerable<Entidad> referencias)
+        public static void DibujarMapa(Graphics g, RectangleF marco, PredioCatastro predio, double escala, bool conMarco, bool conEscala, bool conNorte, IEnumerable<Entidad> referencias)
         {
             List<Entidad> lote = EntidadesLote(predio);
             List<BloqueEdificado> bloques = predio.Bloques ?? new List<BloqueEdificado>();
@@ -197,7 +197,6 @@ namespace FDRCReporte
                 g.DrawString("Escala 1:" + escala.ToString("0", CultureInfo.InvariantCulture), FuenteTexto, Brushes.Black, marco.X + 2, marco.Bottom - 5);
             if (conNorte)
                 DibujarNorte(g, marco.Right - 8, marco.Y + 3);
-            return escala;
         }
 
         /// <summary>Flecha del norte de 10 mm con su punta en (x,y).</summary>

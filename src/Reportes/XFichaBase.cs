@@ -118,14 +118,9 @@ namespace FDRCReporte
             get { return "FOTOGRAFIAS DEL PREDIO"; }
         }
 
-        private List<ItemFoto> Fotos
-        {
-            get { return predio.Fotos ?? new List<ItemFoto>(); }
-        }
-
         public override int NumeroPaginas
         {
-            get { return Math.Max(1, (Fotos.Count + FOTOS_POR_PAGINA - 1) / FOTOS_POR_PAGINA); }
+            get { return Math.Max(1, (predio.Fotos.Count + FOTOS_POR_PAGINA - 1) / FOTOS_POR_PAGINA); }
         }
 
         public override void DibujarPagina(Graphics g, int pagina)
@@ -133,27 +128,17 @@ namespace FDRCReporte
             float y = DrawUtil.Encabezado(g, Titulo, predio);
             float ancho = DrawUtil.ANCHO_PAGINA - 2 * DrawUtil.MARGEN;
             float alto = (DrawUtil.ALTO_PAGINA - DrawUtil.MARGEN - 6 - y) / FOTOS_POR_PAGINA - 8;
-            foreach (ItemFoto foto in Fotos.Skip(pagina * FOTOS_POR_PAGINA).Take(FOTOS_POR_PAGINA))
+            foreach (ItemFoto foto in predio.Fotos.Skip(pagina * FOTOS_POR_PAGINA).Take(FOTOS_POR_PAGINA))
             {
                 RectangleF caja = new RectangleF(DrawUtil.MARGEN, y, ancho, alto);
                 using (Pen p = new Pen(Color.Black, 0.2f)) g.DrawRectangle(p, caja.X, caja.Y, caja.Width, caja.Height);
-                Image img = null;
-                try
-                {
-                    if (foto.Imagen != null) img = Image.FromStream(new MemoryStream(foto.Imagen));
-                }
-                catch (ArgumentException)
-                {
-                }
-                if (img != null)
-                    using (img)
+                if (foto.Imagen != null)
+                    using (Image img = Image.FromStream(new MemoryStream(foto.Imagen)))
                     {
                         float f = Math.Min((caja.Width - 2) / img.Width, (caja.Height - 2) / img.Height);
                         float w = img.Width * f, h = img.Height * f;
                         g.DrawImage(img, caja.X + (caja.Width - w) / 2, caja.Y + (caja.Height - h) / 2, w, h);
                     }
-                else
-                    DrawUtil.Texto(g, "(sin imagen)", DrawUtil.FuenteTexto, caja.X + 2, caja.Y + 2);
                 y = DrawUtil.Texto(g, string.IsNullOrWhiteSpace(foto.Descripcion) ? foto.NombreArchivo : foto.Descripcion, DrawUtil.FuenteTexto, DrawUtil.MARGEN, caja.Bottom + 1) + 3;
             }
             DrawUtil.Pie(g, predio);

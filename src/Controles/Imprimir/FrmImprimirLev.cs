@@ -8,11 +8,10 @@ namespace BRIVINO.Catastro.Controles.Imprimir
     {
         public PrintFDRCLevTop PaginasFormulario { get; set; }
 
-        /// <summary>Crea la hoja si no la hay y le asigna el predio.</summary>
+        /// <summary>Crea la hoja del predio.</summary>
         public void SetPredio(PredioCatastro predio)
         {
-            if (PaginasFormulario == null) PaginasFormulario = new PrintFDRCLevTop();
-            PaginasFormulario.Predio = predio;
+            PaginasFormulario = new PrintFDRCLevTop { Predio = predio };
         }
 
         protected override DocumentoPaginas Documento

@@ -11,7 +11,7 @@ namespace BRIVINO.Catastro.Controles.Imprimir
     /// Vista previa de las paginas de un documento (dibujadas como imagenes, sin necesitar
     /// impresora) con Imprimir (elige la impresora e imprime) y Cancelar.
     /// </summary>
-    public class FrmVistaImpresion : Form
+    public abstract class FrmVistaImpresion : Form
     {
         private const float DPI_VISTA = 96f;
 
@@ -37,10 +37,7 @@ namespace BRIVINO.Catastro.Controles.Imprimir
         }
 
         /// <summary>El documento que se muestra e imprime.</summary>
-        protected virtual DocumentoPaginas Documento
-        {
-            get { return null; }
-        }
+        protected abstract DocumentoPaginas Documento { get; }
 
         /// <summary>El resultado del dialogo una vez impreso.</summary>
         protected virtual DialogResult ResultadoImpresion
@@ -62,7 +59,6 @@ namespace BRIVINO.Catastro.Controles.Imprimir
                 pb.Dispose();
             }
             DocumentoPaginas doc = Documento;
-            if (doc == null) return;
             for (int i = 0; i < doc.NumeroPaginas; i++)
                 vista.Controls.Add(new PictureBox { Image = doc.PaginaToImage(i, DPI_VISTA), SizeMode = PictureBoxSizeMode.AutoSize, Margin = new Padding(10) });
         }
@@ -70,25 +66,17 @@ namespace BRIVINO.Catastro.Controles.Imprimir
         private void Imprimir()
         {
             PrintDocument doc = Documento;
-            if (doc == null) return;
-            try
+            if (PrinterSettings.InstalledPrinters.Count == 0)
             {
-                if (PrinterSettings.InstalledPrinters.Count == 0)
-                {
-                    MessageBox.Show(this, "No hay impresoras instaladas.", Text);
-                    return;
-                }
-                using (PrintDialog dlg = new PrintDialog { Document = doc, UseEXDialog = true })
-                {
-                    if (dlg.ShowDialog(this) != DialogResult.OK) return;
-                }
-                doc.Print();
-                DialogResult = ResultadoImpresion;
+                MessageBox.Show(this, "No hay impresoras instaladas.", Text);
+                return;
             }
-            catch (Exception ex)
+            using (PrintDialog dlg = new PrintDialog { Document = doc, UseEXDialog = true })
             {
-                MessageBox.Show(this, ex.Message, Text);
+                if (dlg.ShowDialog(this) != DialogResult.OK) return;
             }
+            doc.Print();
+            DialogResult = ResultadoImpresion;
         }
     }
 }

@@ -46,46 +46,26 @@ namespace BRIVINO.Catastro.Controles.Imprimir
             }).ToList();
         }
 
-        /// <summary>Centro del lote en coordenadas del dibujo (0,0 sin lote).</summary>
-        private void Centro(out double cx, out double cy)
-        {
-            Envelope env = DrawUtil.EnvelopeDe(DrawUtil.EntidadesLote(Predio));
-            cx = env.IsEmpty ? 0 : (env.Left + env.Right) / 2;
-            cy = env.IsEmpty ? 0 : (env.Bottom + env.Top) / 2;
-        }
-
         public override int NumeroPaginas
         {
             get { return 1; }
         }
 
-        /// <summary>El mapa WMS 1.1.1 del croquis de ubicacion; null si el servidor no responde una imagen.</summary>
-        private Image GetMap()
+        /// <summary>El mapa WMS 1.1.1 del croquis de ubicacion centrado en (cx,cy) (UrlWmsService termina en "?").</summary>
+        private Image GetMap(double cx, double cy)
         {
-            double cx, cy;
-            Centro(out cx, out cy);
             double mx = MarcoUbicacion.Width / 2.0 * EscalaUbicacion / 1000, my = MarcoUbicacion.Height / 2.0 * EscalaUbicacion / 1000;
-            string url = UrlWmsService + (UrlWmsService.EndsWith("?") || UrlWmsService.EndsWith("&") ? "" : UrlWmsService.Contains("?") ? "&" : "?") +
-                string.Format(CultureInfo.InvariantCulture,
+            string url = UrlWmsService + string.Format(CultureInfo.InvariantCulture,
                 "SERVICE=WMS&VERSION=1.1.1&REQUEST=GetMap&LAYERS={0}&STYLES={1}&SRS={2}&BBOX={3},{4},{5},{6}&WIDTH={7}&HEIGHT={8}&FORMAT=image/png",
-                Uri.EscapeDataString(WmsLayers ?? ""), Uri.EscapeDataString(WmsStyles ?? ""), SRS, cx - mx, cy - my, cx + mx, cy + my,
+                WmsLayers, WmsStyles, SRS, cx - mx, cy - my, cx + mx, cy + my,
                 (int)Math.Round(MarcoUbicacion.Width / 25.4 * DPI_WMS), (int)Math.Round(MarcoUbicacion.Height / 25.4 * DPI_WMS));
-            try
+            using (WebResponse resp = WebRequest.Create(url).GetResponse())
+            using (Stream s = resp.GetResponseStream())
+            using (MemoryStream ms = new MemoryStream())
             {
-                HttpWebRequest req = (HttpWebRequest)WebRequest.Create(url);
-                req.Timeout = 15000;
-                using (WebResponse resp = req.GetResponse())
-                using (Stream s = resp.GetResponseStream())
-                using (MemoryStream ms = new MemoryStream())
-                {
-                    s.CopyTo(ms);
-                    ms.Position = 0;
-                    using (Image img = Image.FromStream(ms)) return new Bitmap(img);
-                }
-            }
-            catch (Exception)
-            {
-                return null;
+                s.CopyTo(ms);
+                ms.Position = 0;
+                using (Image img = Image.FromStream(ms)) return new Bitmap(img);
             }
         }
 
@@ -101,15 +81,15 @@ namespace BRIVINO.Catastro.Controles.Imprimir
 
             // croquis de ubicacion: fondo WMS, parcelas de referencia y el lote resaltado
             RectangleF m = MarcoUbicacion;
-            double cx, cy;
-            Centro(out cx, out cy);
+            // centro del lote (0,0 sin lote)
+            Envelope env = DrawUtil.EnvelopeDe(DrawUtil.EntidadesLote(Predio));
+            double cx = env.IsEmpty ? 0 : (env.Left + env.Right) / 2, cy = env.IsEmpty ? 0 : (env.Bottom + env.Top) / 2;
             Func<double, double, PointF> tr = DrawUtil.Transformacion(m, cx, cy, EscalaUbicacion);
             g.DrawString("CROQUIS DE UBICACION  Escala 1:" + EscalaUbicacion.ToString("0", CultureInfo.InvariantCulture), DrawUtil.FuenteEtiqueta, Brushes.Black, m.X, m.Y - 4);
             System.Drawing.Drawing2D.GraphicsState st = g.Save();
             g.SetClip(m);
-            Image fondo = string.IsNullOrWhiteSpace(UrlWmsService) ? null : GetMap();
-            if (fondo != null)
-                using (fondo) g.DrawImage(fondo, m);
+            if (UrlWmsService != null)
+                using (Image fondo = GetMap(cx, cy)) g.DrawImage(fondo, m);
             using (Pen pRef = new Pen(Color.DimGray, 0.15f))
             using (Pen pLote = new Pen(Color.Red, 0.5f))
             {

@@ -1,4 +1,3 @@
-using System;
 using System.Drawing;
 
 namespace BRIVINO.Catastro.Controles.Properties
