@@ -200,9 +200,8 @@ namespace CatastroBase.Tests
             acad.Dialogo(f =>
             {
                 FrmCapasExtras c = (FrmCapasExtras)f;
-                disponibles = c.LstDisponibles.Items.Cast<string>().ToArray();
-                c.LstDisponibles.SelectedItem = "MUROS";
-                c.btnAgregar.PerformClick();
+                disponibles = c.LstCapas.Items.Cast<string>().ToArray();
+                c.LstCapas.SetItemChecked(c.LstCapas.Items.IndexOf("MUROS"), true);
                 c.btnAceptar.PerformClick();
             }).Run("C_CAPASADICIONALES");
             Assert.Equal(new[] { "0", "MUROS" }, disponibles);
