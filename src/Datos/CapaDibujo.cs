@@ -269,9 +269,6 @@ namespace BRIVINO.Catastro.Datos
         #endregion
     }
 
-    /// <summary>
-    /// Capa de un nivel de un bloque edificado.
-    /// </summary>
     [Serializable]
     public class CapaPlanta : CapaDibujo
     {
@@ -305,9 +302,6 @@ namespace BRIVINO.Catastro.Datos
         }
     }
 
-    /// <summary>
-    /// Capa de un tipo de poligono de propiedad horizontal.
-    /// </summary>
     [Serializable]
     public class CapaPH : CapaDibujo
     {

@@ -2,9 +2,6 @@ using System;
 
 namespace BRIVINO.Catastro.Geometria
 {
-    /// <summary>
-    /// Un punto en el plano
-    /// </summary>
     public interface IPunto
     {
         double X { get; }
