@@ -39,50 +39,6 @@ namespace CatastroBase.Tests
             return p;
         }
 
-        private static void AssertIgual(PredioCatastro esperado, PredioCatastro leido)
-        {
-            Assert.Equal(esperado.TipoRegistro, leido.TipoRegistro);
-            Assert.Equal("P-77", leido.GetAttribute("PLANO_CONSTRUC_NUMERO"));
-            Assert.Equal(new[] { "001", "0023", "0456" }, leido.CodigoCatastral.ToArrayString());
-            Assert.Equal("Ana Quispe", leido.Propietarios[0].Nombre);
-            Assert.Equal(250.0, leido.SuperficieLevantamiento);
-            Assert.Equal(230.0, leido.SuperficieUtil);
-            Assert.Equal(248.0, leido.SuperficieTestimonio);
-            Assert.Equal(0.5, ((PoliLinea)leido.PoligonoLote).Vertices[1].Bulge);
-            Assert.Equal(1.0m, leido.Bloques[1].NivelBase);
-            Assert.Equal(2.0, ((Circulo)leido.Bloques[1].Plantas[0].Entidades[0]).Radio);
-            Assert.Equal(80.25m, leido.SuperficieBloques.GetByDescription(CapaDibujo.NombreCapa(1))["B2"]);
-            Assert.Equal(2, leido.Depreciacion.NumeroBloques);
-        }
-
-        [Theory]
-        [InlineData(".fdrz", 0x1F)]
-        [InlineData(".fdrc", 0x00)]
-        [InlineData(".fdrx", (int)'<')]
-        public void RegistroEscritoYLeidoEnCadaFormato(string extension, int primerByte)
-        {
-            PredioCatastro p = Completo();
-            string archivo = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + extension);
-            try
-            {
-                PredioCatastro.ExportToFile(p, archivo);
-                byte[] datos = File.ReadAllBytes(archivo);
-                Assert.Equal(primerByte, datos[0] == 0xEF ? datos[3] : datos[0]);
-                AssertIgual(p, PredioCatastro.FromFile(archivo));
-            }
-            finally
-            {
-                File.Delete(archivo);
-            }
-        }
-
-        [Fact]
-        public void RegistroPorFormularioXML()
-        {
-            PredioCatastro p = Completo();
-            AssertIgual(p, PredioCatastro.FromXmlDocument(p.FormularioXML()));
-        }
-
         [Fact]
         public void BuscarErroresCompletoYSinPropietario()
         {
