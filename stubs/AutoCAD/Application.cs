@@ -102,7 +102,7 @@ namespace Autodesk.AutoCAD.Runtime
         void Terminate();
     }
 
-    public enum ErrorStatus { InvalidInput, InvalidExtents, KeyNotFound, DuplicateRecordName, NullObjectId, WasErased, NotInDatabase, AlreadyInDb }
+    public enum ErrorStatus { InvalidInput, InvalidExtents, KeyNotFound, DuplicateRecordName, NullObjectId, WasErased, NotInDatabase, AlreadyInDb, UnknownHandle }
 
     public class Exception : System.Exception
     {
@@ -112,7 +112,7 @@ namespace Autodesk.AutoCAD.Runtime
 
 namespace Autodesk.AutoCAD.Colors
 {
-    public enum ColorMethod { ByLayer = 192, ByBlock = 193, ByAci = 195 }
+    public enum ColorMethod { ByLayer = 192, ByAci = 195 }
 
     public struct EntityColor
     {
@@ -128,7 +128,7 @@ namespace Autodesk.AutoCAD.Colors
         private Color(short index) { ColorIndex = index; }
 
         public static Color FromColorIndex(ColorMethod colorMethod, short colorIndex) =>
-            new Color(colorMethod == ColorMethod.ByLayer ? (short)256 : colorMethod == ColorMethod.ByBlock ? (short)0 : colorIndex);
+            new Color(colorMethod == ColorMethod.ByLayer ? (short)256 : colorIndex);
 
         public short ColorIndex { get; }
         public System.Drawing.Color ColorValue => Aci(ColorIndex);

@@ -14,7 +14,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public struct Handle
     {
-        internal Handle(long value) { Value = value; }
+        public Handle(long value) { Value = value; }
         public long Value { get; }
         public override string ToString() => Value.ToString("X");
     }
@@ -126,6 +126,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         /// <summary>The live object of a handle, or null.</summary>
         internal DBObject Find(long handle) => objects.TryGetValue(handle, out DBObject o) && !o.erased ? o : null;
+
+        public ObjectId GetObjectId(bool createIfNotFound, Handle objHandle, int identifier) =>
+            Find(objHandle.Value)?.ObjectId ?? throw new AcException(ErrorStatus.UnknownHandle);
 
         /// <summary>Adds the named linetype to the linetype table (the definition file is not read).</summary>
         public void LoadLineTypeFile(string linetypeName, string filename)
