@@ -77,6 +77,20 @@ namespace BRIVINO.Catastro.Controles
     }
 
     /// <summary>
+    /// Caja de numero cuyo valor es el texto que muestra. UpdateEditText de Mono marca ChangingText
+    /// y solo lo baja el cambio de texto que espera; si el texto queda igual, la marca se come la
+    /// siguiente edicion del usuario (seleccionar y teclear un digito) y Value no la toma.
+    /// </summary>
+    public class CajaNumero : NumericUpDown
+    {
+        protected override void UpdateEditText()
+        {
+            base.UpdateEditText();
+            ChangingText = false;
+        }
+    }
+
+    /// <summary>
     /// Armado comun de los cuadros de dialogo.
     /// </summary>
     public static class FormUtil
@@ -176,7 +190,7 @@ namespace BRIVINO.Catastro.Controles
 
         public static NumericUpDown Numero(int minimo, int maximo)
         {
-            NumericUpDown n = new NumericUpDown();
+            NumericUpDown n = new CajaNumero();
             n.Minimum = minimo;
             n.Maximum = maximo;
             return n;

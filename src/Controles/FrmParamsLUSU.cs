@@ -122,7 +122,7 @@ namespace BRIVINO.Catastro.Controles
 
         private static NumericUpDown Numero()
         {
-            NumericUpDown n = new NumericUpDown();
+            NumericUpDown n = new CajaNumero();
             n.DecimalPlaces = 2;
             n.Maximum = 100000000;
             n.Width = 120;

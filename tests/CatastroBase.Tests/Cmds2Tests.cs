@@ -130,7 +130,9 @@ namespace CatastroBase.Tests
                 if (f is FrmImprimirLev fl && fl.PaginasFormulario.CapasReferencias != null)
                     doc += " " + fl.PaginasFormulario.BBoxRef + " " + string.Join(",", fl.PaginasFormulario.CapasReferencias.Select(c => c.LayerName + ":" + c.Entidades.Count));
                 vistas.Add(f.Text + " | " + doc + " | " + PaginasVista(f));
-                f.Close();
+                foreach (Control boton in new[] { (Control)f.AcceptButton, (Control)f.CancelButton })   // Imprimir y Cancelar a la vista
+                    Assert.True(f.ClientRectangle.Contains(f.RectangleToClient(boton.RectangleToScreen(boton.ClientRectangle))), boton.Text + " " + boton.Bounds);
+                ((Button)f.CancelButton).PerformClick();
             };
             foreach (string cmd in new[] { "c_vistaprevia", "c_imprimirlev", "c_imprimirlevtop" })
                 acad.Dialogo(ver).Run(cmd);

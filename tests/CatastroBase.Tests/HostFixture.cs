@@ -98,9 +98,10 @@ namespace CatastroBase.Tests
             {
                 FrmInicial fi = (FrmInicial)f;
                 fi.TipoRegistro = tipo;
-                fi.NumeroBloques = bloques;
-                fi.Pisos = pisos;
-                fi.Sotanos = sotanos;
+                // typed as a user types over the box's selected text
+                fi.NumBloques.Text = bloques.ToString();
+                fi.NumPisos.Text = pisos.ToString();
+                fi.NumSotanos.Text = sotanos.ToString();
                 fi.ChkActualizarCapas.Checked = true;
                 fi.btnAceptar.PerformClick();
             }).Run("c_iniciar");

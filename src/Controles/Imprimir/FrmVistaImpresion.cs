@@ -29,9 +29,9 @@ namespace BRIVINO.Catastro.Controles.Imprimir
             Button btnCancelar = new Button { Text = "Cancelar", DialogResult = DialogResult.Cancel, Anchor = AnchorStyles.Top | AnchorStyles.Right, Location = new Point(780, 8) };
             btnImprimir.Click += (s, e) => Imprimir();
             Panel botones = new Panel { Dock = DockStyle.Bottom, Height = 40 };
-            botones.Controls.AddRange(new Control[] { btnImprimir, btnCancelar });
             Controls.Add(vista);
             Controls.Add(botones);
+            botones.Controls.AddRange(new Control[] { btnImprimir, btnCancelar });
             AcceptButton = btnImprimir;
             CancelButton = btnCancelar;
         }
