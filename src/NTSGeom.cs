@@ -361,9 +361,9 @@ GEOGCS[""WGS 84"",
             NumberFormatInfo nf = Utility.NFI;
             List<Autodesk.AutoCAD.Geometry.Point2d> Result = new List<Autodesk.AutoCAD.Geometry.Point2d>();
             string test = kmlcoords.Trim();
-            // Tuples are split on spaces and newlines only. Empty pieces from repeated separators
+            // Tuples are split on spaces, tabs and newlines. Empty pieces from repeated separators
             // are dropped by the length check below, and so is any piece without a comma.
-            string[] dates = test.Split(" \n".ToCharArray());
+            string[] dates = test.Split(" \t\n".ToCharArray());
             foreach (string ret in dates)
             {
                 string[] tmp = ret.Split(",".ToCharArray());

@@ -147,7 +147,7 @@ namespace BRIVINO.Catastro.Formulario
             AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(CurrentDomain_AssemblyResolve);
             try
             {
-                IFormatter formatter = new BinaryFormatter();
+                IFormatter formatter = new BinaryFormatter { Binder = new DomainBinder() };
                 using (Stream stream = new FileStream(archivo_predio,
                     FileMode.Open, FileAccess.Read, FileShare.None))
                 {
@@ -173,7 +173,7 @@ namespace BRIVINO.Catastro.Formulario
             msg = null;
             PredioCatastro predio = null;
             
-            BinaryFormatter formatter = new BinaryFormatter();
+            BinaryFormatter formatter = new BinaryFormatter { Binder = new DomainBinder() };
             AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(CurrentDomain_AssemblyResolve);
             try
             {
@@ -265,6 +265,7 @@ namespace BRIVINO.Catastro.Formulario
                         ResultBuffer combinedData = new ResultBuffer(valuesChunks.ToArray());
                         Xrecord xrec = new Xrecord();
                         xrec.Data = combinedData;
+                        combinedData.Dispose();
 
                         DBDictionary nod = trans.GetObject(
                             doc.Database.NamedObjectsDictionaryId,
@@ -377,6 +378,7 @@ namespace BRIVINO.Catastro.Formulario
                             ResultBuffer combinedData = new ResultBuffer(valuesChunks.ToArray());
                             Xrecord xrec = new Xrecord();
                             xrec.Data = combinedData;
+                            combinedData.Dispose();
 
                             DBDictionary nod = trans.GetObject(doc.Database.NamedObjectsDictionaryId, OpenMode.ForWrite) as DBDictionary;
                             nod.SetAt("XREC_CATASTRO_PREDIO_XML", xrec);

@@ -1646,7 +1646,7 @@ namespace BRIVINO.Catastro.Formulario
         public static void SetEstiloPoligono(Entidad entidad, EstiloRelleno estilo)
         {
             // Stores the numeric value of the style as text.
-            entidad.SetAttribute("", ((int)(estilo)).ToString());
+            entidad.SetAttribute("EstiloRelleno", ((int)(estilo)).ToString());
         }
 
         /// <summary>
@@ -1857,15 +1857,19 @@ namespace BRIVINO.Catastro.Formulario
 
             // The entry is located by exact name inside the archive. A missing entry gives a null
             // result.
-            ZipFile f = new ZipFile(zipPath);
-            ZipEntry ze = f.GetEntry(fileName);
-
-            if (ze != null)
+            using (ZipFile f = new ZipFile(zipPath))
             {
-                System.IO.Stream inputStream = f.GetInputStream(ze);
-                // The buffer is sized from the uncompressed size recorded for the entry.
-                result = new byte[ze.Size];
-                inputStream.Read(result, 0, result.Length);
+                ZipEntry ze = f.GetEntry(fileName);
+
+                if (ze != null)
+                {
+                    using (System.IO.Stream inputStream = f.GetInputStream(ze))
+                    {
+                        // The buffer is sized from the uncompressed size recorded for the entry.
+                        result = new byte[ze.Size];
+                        ICSharpCode.SharpZipLib.Core.StreamUtils.ReadFully(inputStream, result);
+                    }
+                }
             }
 
             return result;

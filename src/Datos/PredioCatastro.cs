@@ -260,7 +260,7 @@ namespace BRIVINO.Catastro.Datos
             using (MemoryStream ms = new MemoryStream(datos))
             {
                 if (datos.Length > 0 && datos[0] == 0)
-                    return (PredioCatastro)new BinaryFormatter().Deserialize(ms);
+                    return (PredioCatastro)new BinaryFormatter { Binder = new Formulario.DomainBinder() }.Deserialize(ms);
                 XmlDocument doc = new XmlDocument();
                 doc.Load(ms);
                 return FromXmlDocument(doc);

@@ -1,10 +1,13 @@
 using System;
+using System.Collections;
 using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
+using Autodesk.AutoCAD.DatabaseServices;
 using BRIVINO.Catastro.Controles;
 using BRIVINO.Catastro.Datos;
 using BRIVINO.Catastro.Geometria;
@@ -215,6 +218,44 @@ namespace CatastroBase.Tests
             // with the record already there, only the drawing is imported again
             acad.Dialogo(Boton("Yes")).Dialogo(f => Acad.Archivo(f, archivo)).Dialogo(f => ((FrmPredio)f).btnAceptar.PerformClick()).Run("c_importar");
             Assert.Equal(4, Regex.Matches(acad.Run("LIST", "ALL"), "Polyline ").Count);
+        }
+
+        [Fact]
+        public void OtroObjetoEnLugarDelRegistroNoSeLee()
+        {
+            byte[] otro;
+            using (MemoryStream ms = new MemoryStream())
+            {
+                new BinaryFormatter().Serialize(ms, new Hashtable { { "a", 1 } });
+                otro = ms.ToArray();
+            }
+            const string rechazo = "El tipo 'System.Collections.Hashtable' no forma parte de un registro de predio.";
+
+            // a record file (c_importar)
+            string archivo = Path.Combine(dir, "otro.fdrc");
+            File.WriteAllBytes(archivo, otro);
+            Acad acad = new Acad();
+            string mensaje = null;
+            acad.Dialogo(f => Acad.Archivo(f, archivo)).Dialogo(f =>
+            {
+                mensaje = (string)f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(f);
+                f.Close();
+            }).Run("c_importar");
+            Assert.Equal(rechazo, mensaje);
+
+            // the record stored in the drawing (c_validar)
+            Acad.EnUI(() =>
+            {
+                Database db = acad.Host.Documento.Database;
+                using (Transaction tr = db.TransactionManager.StartTransaction())
+                {
+                    Xrecord x = new Xrecord { Data = new ResultBuffer(new TypedValue((int)DxfCode.Text, "x"), new TypedValue((int)DxfCode.BinaryChunk, otro)) };
+                    ((DBDictionary)tr.GetObject(db.NamedObjectsDictionaryId, OpenMode.ForWrite)).SetAt("CATASTRO_PREDIO_DATA", x);
+                    tr.AddNewlyCreatedDBObject(x, true);
+                    tr.Commit();
+                }
+            });
+            Assert.Contains(rechazo, acad.Run("c_validar"));
         }
 
         [Fact]
