@@ -253,7 +253,7 @@ namespace BRIVINO.Catastro.Formulario
 				// The control code depends on the registry type; the date uses a fixed
 				// day/month/year pattern.
 				pred.SetAttribute("CATASTRO_TIMESTAMP", Utility.MakeCodigoControl(pred.TipoRegistro));
-				pred.SetAttribute("FECHA_CONTROL", DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss"));
+				pred.SetAttribute("FECHA_CONTROL", DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture));
 			}
 			pred.SetAttribute("DWGPREFIX", GetDwgName());
 		}
@@ -305,18 +305,20 @@ namespace BRIVINO.Catastro.Formulario
 				}
 
 				// crear cuadro de dialogo
-				BRIVINO.Catastro.Controles.FrmBloques mforms = new BRIVINO.Catastro.Controles.FrmBloques();
-				// PH records open the form on its second tab.
-				if (predio.TipoRegistro == TipoRegistroPredio.Propiedad_Horizontal)
-					mforms.FichaActual = 1;
-				mforms.SetDatosConstruccion(predio);
-				// The record is stored only when the user accepts; cancelling discards the
-				// recalculated values too.
-				if (mforms.ShowDialog() == DialogResult.OK)
+				using (BRIVINO.Catastro.Controles.FrmBloques mforms = new BRIVINO.Catastro.Controles.FrmBloques())
 				{
-					mforms.UpdateDatosConstruccion(predio);
-					//- guardar datos del predio
-					StorePredioCatastro(predio);
+					// PH records open the form on its second tab.
+					if (predio.TipoRegistro == TipoRegistroPredio.Propiedad_Horizontal)
+						mforms.FichaActual = 1;
+					mforms.SetDatosConstruccion(predio);
+					// The record is stored only when the user accepts; cancelling discards the
+					// recalculated values too.
+					if (mforms.ShowDialog() == DialogResult.OK)
+					{
+						mforms.UpdateDatosConstruccion(predio);
+						//- guardar datos del predio
+						StorePredioCatastro(predio);
+					}
 				}
 			}
 			catch (System.Exception exc)
@@ -523,25 +525,27 @@ namespace BRIVINO.Catastro.Formulario
 				completarDatosPredio(initparams, predio, false, false, false, mensaje);
 				//// Alert if needed
 				if (mensaje.Length > 3) Common.ShowAlerts(mensaje.ToString(), "Advertencia.");
-				FrmPredio frmPred = new FrmPredio();
-				frmPred.StartPosition = FormStartPosition.CenterScreen;
-				frmPred.ClickFondo += new EventHandler(frmPred_ClickFondo);
-				frmPred.ClickFrente += new EventHandler(frmPred_ClickFrente);
-				frmPred.ClickVia += new EventHandler(frmPred_ClickVia);
-				frmPred.ClickImportar += new EventHandler(frmPred_ClickImportar);
-                String fdrcDefault = Common.GetDefaultFDRZ();
-                frmPred.DefaultFdrc = fdrcDefault;
-				frmPred.SetPredioCatastro(predio);
-				if (frmPred.ShowDialog() == DialogResult.OK)
+				using (FrmPredio frmPred = new FrmPredio())
 				{
-					frmPred.SaveDataTo(predio);
-					StorePredioCatastro(predio);
+					frmPred.StartPosition = FormStartPosition.CenterScreen;
+					frmPred.ClickFondo += new EventHandler(frmPred_ClickFondo);
+					frmPred.ClickFrente += new EventHandler(frmPred_ClickFrente);
+					frmPred.ClickVia += new EventHandler(frmPred_ClickVia);
+					frmPred.ClickImportar += new EventHandler(frmPred_ClickImportar);
+                    String fdrcDefault = Common.GetDefaultFDRZ();
+                    frmPred.DefaultFdrc = fdrcDefault;
+					frmPred.SetPredioCatastro(predio);
+					if (frmPred.ShowDialog() == DialogResult.OK)
+					{
+						frmPred.SaveDataTo(predio);
+						StorePredioCatastro(predio);
+					}
+					// Handlers are detached once the dialog has closed.
+					frmPred.ClickFondo -= new EventHandler(frmPred_ClickFondo);
+					frmPred.ClickFrente -= new EventHandler(frmPred_ClickFrente);
+					frmPred.ClickVia -= new EventHandler(frmPred_ClickVia);
+					frmPred.ClickImportar -= new EventHandler(frmPred_ClickImportar);
 				}
-				// Handlers are detached once the dialog has closed.
-				frmPred.ClickFondo -= new EventHandler(frmPred_ClickFondo);
-				frmPred.ClickFrente -= new EventHandler(frmPred_ClickFrente);
-				frmPred.ClickVia -= new EventHandler(frmPred_ClickVia);
-				frmPred.ClickImportar -= new EventHandler(frmPred_ClickImportar);
 
 
 			}

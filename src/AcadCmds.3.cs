@@ -55,12 +55,14 @@ namespace BRIVINO.Catastro.Formulario
                 // command and the photo PDF export use the same flag pattern.
                 completarDatosPredio(initObject, predioMem, false, true, false, mensajes);
 
-                FrmImprimirFicha frmImprimirFicha = new FrmImprimirFicha();
-                frmImprimirFicha.ModoFotografias = true;
-                frmImprimirFicha.SetPredio(predioMem);
-
-                if (frmImprimirFicha.ShowDialog() == DialogResult.OK)
+                using (FrmImprimirFicha frmImprimirFicha = new FrmImprimirFicha())
                 {
+                    frmImprimirFicha.ModoFotografias = true;
+                    frmImprimirFicha.SetPredio(predioMem);
+
+                    if (frmImprimirFicha.ShowDialog() == DialogResult.OK)
+                    {
+                    }
                 }
             }
             catch (System.Exception ex)
@@ -801,11 +803,13 @@ namespace BRIVINO.Catastro.Formulario
                 if (mensajes.Length > 3)
                     Common.ShowAlerts(mensajes.ToString(), "Advertencia.");
 
-				FrmFichaMapa frmFichaMapa = new FrmFichaMapa();
-                frmFichaMapa.StartPosition = FormStartPosition.CenterScreen;
-				frmFichaMapa.SetPredioCatastro(predioMem);
+				using (FrmFichaMapa frmFichaMapa = new FrmFichaMapa())
+				{
+                    frmFichaMapa.StartPosition = FormStartPosition.CenterScreen;
+					frmFichaMapa.SetPredioCatastro(predioMem);
 
-				if (frmFichaMapa.ShowDialog() == DialogResult.OK) {
+					if (frmFichaMapa.ShowDialog() == DialogResult.OK) {
+					}
 				}
 			}
             catch (System.Exception ex)

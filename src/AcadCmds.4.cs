@@ -78,10 +78,12 @@ namespace BRIVINO.Catastro.Formulario
                         float dpi = 150;
                         // UnidadPH maps get a taller image area, 149 instead of 124, at 150 dpi.
                         float height = predtCat.TipoRegistro ==TipoRegistroPredio.UnidadPH?149f:124f;
-                        Bitmap bt = DrawUtil.MapaToImage(predtCat,dpi, height,200,false,false,true);
-                        // Save is called without an ImageFormat, so choosing a .jpg or .jpeg name
-                        // does not by itself change the encoder that is used.
-                        bt.Save(ingFile.FullName);
+                        using (Bitmap bt = DrawUtil.MapaToImage(predtCat,dpi, height,200,false,false,true))
+                        {
+                            // A .jpg or .jpeg name is written as JPEG; any other name as PNG.
+                            string ext = ingFile.Extension.ToLower();
+                            bt.Save(ingFile.FullName, ext == ".jpg" || ext == ".jpeg" ? System.Drawing.Imaging.ImageFormat.Jpeg : System.Drawing.Imaging.ImageFormat.Png);
+                        }
                         Utility.Editor.WriteMessage("\nSe guardo el mapa como imagen en: \"{0}\"", svfd.FileName); 
 
                         // OpenImageMap is an optional program from FDRCConfig.xml. When it is
@@ -349,9 +351,9 @@ namespace BRIVINO.Catastro.Formulario
                 frminit.IdLevantamiento = initprms.IdLevantamiento;
                 frminit.Supervisor = initprms.Supervisor;
 
-                // Prorrateo is only preloaded for UnidadPH, although on OK it is always copied
-                // back from the form.
-                if (initprms.TipoRegistro == TipoRegistroPredio.UnidadPH)
+                // Prorrateo is preloaded for UnidadPH and PH matrix records; on OK it is always
+                // copied back from the form.
+                if (initprms.TipoRegistro == TipoRegistroPredio.UnidadPH || initprms.TipoRegistro == TipoRegistroPredio.Propiedad_Horizontal_Matriz)
                 {
                     frminit.Prorrateo = initprms.Prorrateo;
                 }

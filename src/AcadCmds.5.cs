@@ -127,9 +127,15 @@ namespace BRIVINO.Catastro.Formulario
                     if (filedwg.Extension == ".kmz")
                     {
                         string stmpxml = System.IO.Path.GetTempFileName();
-                        xmlDoc.Save(stmpxml);
-                        Utility.ZipitKml(dlgSave.FileName, stmpxml);
-                        System.IO.File.Delete(stmpxml);
+                        try
+                        {
+                            xmlDoc.Save(stmpxml);
+                            Utility.ZipitKml(dlgSave.FileName, stmpxml);
+                        }
+                        finally
+                        {
+                            System.IO.File.Delete(stmpxml);
+                        }
                     }
                     else
                     {
@@ -405,9 +411,10 @@ namespace BRIVINO.Catastro.Formulario
                     System.Net.WebRequest reqC = System.Net.WebRequest.Create(qryurl);
                     reqC.ContentType = "text/xml";
                     reqC.Method = "GET";
-                    System.Net.WebResponse resC = reqC.GetResponse();
-                    System.IO.StreamReader srdResponse = new System.IO.StreamReader(resC.GetResponseStream(), true);
-                    string strResponse = srdResponse.ReadToEnd().Trim();
+                    string strResponse;
+                    using (System.Net.WebResponse resC = reqC.GetResponse())
+                    using (System.IO.StreamReader srdResponse = new System.IO.StreamReader(resC.GetResponseStream(), true))
+                        strResponse = srdResponse.ReadToEnd().Trim();
                     // A blank body is reported as "not found". A non-empty body is parsed as XML,
                     // so a server error page ends in the catch below.
                     if (!string.IsNullOrEmpty(strResponse))
@@ -538,9 +545,10 @@ namespace BRIVINO.Catastro.Formulario
                     System.Net.WebRequest reqC = System.Net.WebRequest.Create(qryurl);
                     reqC.ContentType = "text/xml";
                     reqC.Method = "GET";
-                    System.Net.WebResponse resC = reqC.GetResponse();
-                    System.IO.StreamReader srdResponse = new System.IO.StreamReader(resC.GetResponseStream(), true);
-                    string strResponse = srdResponse.ReadToEnd().Trim();
+                    string strResponse;
+                    using (System.Net.WebResponse resC = reqC.GetResponse())
+                    using (System.IO.StreamReader srdResponse = new System.IO.StreamReader(resC.GetResponseStream(), true))
+                        strResponse = srdResponse.ReadToEnd().Trim();
                     if (!string.IsNullOrEmpty(strResponse))
                     {
                         string strLay = "CatastroManzana";

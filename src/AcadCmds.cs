@@ -231,12 +231,9 @@ namespace BRIVINO.Catastro.Formulario
                                 {
                                     string filepath;
                                     bool svok = foto.SaveToFolder(fddlg.SelectedPath, out filepath);
-                                    // Success is decided by whether filepath came back non-null;
-                                    // the svok return value is ignored. On failure the message
-                                    // prints the null path, so the file name comes out blank.
-                                    if (filepath == null)
+                                    if (!svok)
                                     {
-                                        Utility.Document.Editor.WriteMessage("No se pudo guardar el archivo: {0}", filepath);
+                                        Utility.Document.Editor.WriteMessage("No se pudo guardar el archivo: {0}", foto.NombreArchivo);
                                     }
                                     else
                                     {

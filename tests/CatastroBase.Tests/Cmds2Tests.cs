@@ -258,6 +258,13 @@ namespace CatastroBase.Tests
                 File.Delete(defecto);
             }
             Assert.Contains("Ok!", new Acad().Dialogo(f => ((Button)f.AcceptButton).PerformClick()).Run("c_creditos"));
+
+            // matriz PH: el prorrateo manual vuelve al formulario y se conserva al aceptar
+            Acad matriz = new Acad().Iniciar(TipoRegistroPredio.Matriz);
+            matriz.Dialogo(f => { ((FrmInicial)f).Prorrateo = ModoProrrateoMPH.Prorrateo_Manual; ((FrmInicial)f).btnAceptar.PerformClick(); }).Run("c_iniciar");
+            ModoProrrateoMPH leido = ModoProrrateoMPH.Prorrateo_Automatico;
+            matriz.Dialogo(f => { leido = ((FrmInicial)f).Prorrateo; ((FrmInicial)f).btnAceptar.PerformClick(); }).Run("c_iniciar");
+            Assert.Equal(ModoProrrateoMPH.Prorrateo_Manual, leido);
         }
 
         private static List<string> CapasDibujo(Acad acad)
