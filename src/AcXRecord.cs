@@ -53,7 +53,7 @@ namespace BRIVINO.Catastro.Formulario
 			// as it was.
 			if (ent.ExtensionDictionary.IsNull)
 			{
-				ent.UpgradeOpen();
+				if (!ent.IsWriteEnabled) ent.UpgradeOpen();
 				ent.CreateExtensionDictionary();
 			}
 

@@ -42,7 +42,7 @@ namespace BRIVINO.Catastro.Formulario
                     {
                         TipoAreaPredio ta = AcXRecord.GetTipoAreaIdentificada(tr, ent);
 
-                        FrmAreasId frmAreaId = new FrmAreasId();
+                        using FrmAreasId frmAreaId = new FrmAreasId();
                         frmAreaId.TipoAreaId = ta;
 
                         if (frmAreaId.ShowDialog() == DialogResult.OK)
@@ -252,7 +252,7 @@ namespace BRIVINO.Catastro.Formulario
 
                     Entity entVia = (Entity)tr.GetObject(so.ObjectId, OpenMode.ForRead);
 
-                    FrmDatosVia frmDatosVia = new FrmDatosVia();
+                    using FrmDatosVia frmDatosVia = new FrmDatosVia();
 
                     ResultBuffer rbDatosVia = AcXRecord.GetXDict(tr, "CATASTRO_VIAS", entVia);
                     if (rbDatosVia != null)

@@ -253,6 +253,24 @@ namespace BRIVINO.Catastro.Formulario
             }
         }
 
+        /// <summary>
+        /// The entity as a lightweight polyline: an old-style 2D polyline (POLYLINE) is copied into a
+        /// new one, vertex by vertex with its bulges; any other entity is only cast.
+        /// </summary>
+        private static Polyline ComoPolyline(Transaction trans, Entity ent)
+        {
+            Polyline2d p2d = ent as Polyline2d;
+            if (p2d == null) return ent as Polyline;
+            Polyline poly = new Polyline();
+            foreach (ObjectId vId in p2d)
+            {
+                Vertex2d v = (Vertex2d)trans.GetObject(vId, OpenMode.ForRead);
+                poly.AddVertexAt(poly.NumberOfVertices, new Point2d(v.Position.X, v.Position.Y), v.Bulge, 0, 0);
+            }
+            poly.Closed = p2d.Closed;
+            return poly;
+        }
+
         [CommandMethod("c_acotarpl")]
         public void DrawCotasPoligono()
         {
@@ -285,11 +303,9 @@ namespace BRIVINO.Catastro.Formulario
                         BlockTableRecord btr = (BlockTableRecord)trans.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForWrite);
                         //Obtener la entidad Polilinea y su geometria
                         Entity ent = trans.GetObject(selres.Value[0].ObjectId, OpenMode.ForRead) as Entity;
-                        // The selection filter only lets LWPOLYLINE and POLYLINE through, but the
-                        // cast here only yields a Polyline for the lightweight kind; an old-style
-                        // POLYLINE gives null, and the catch block reports the resulting
-                        // exception.
-                        Polyline poly = ent as Polyline;
+                        // The selection filter lets LWPOLYLINE and POLYLINE through; an old-style
+                        // 2D POLYLINE is read through its vertices.
+                        Polyline poly = ComoPolyline(trans, ent);
                         //esta variable controlara el tamaño de los textos
                         double dtext = ent.Layer == Datos.CapaDibujo.NombreCapaLote() ? H_TEXTO2 : H_TEXTO1;
                         double escala = GetScaleFactor();
@@ -365,7 +381,7 @@ namespace BRIVINO.Catastro.Formulario
                         BlockTableRecord btr = (BlockTableRecord)trans.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForWrite);
                         //Obtener la entidad Polilinea y su geometria
                         Entity ent = trans.GetObject(selres.Value[0].ObjectId, OpenMode.ForRead) as Entity;
-                        Polyline poly = ent as Polyline;
+                        Polyline poly = ComoPolyline(trans, ent);
                         double dtext = H_TEXTO2; //el tamaño de los vertices es un poco mayor que los otros textos
                         double escala = GetScaleFactor();
                         //Recorre todos los vertices
@@ -434,8 +450,9 @@ namespace BRIVINO.Catastro.Formulario
             PromptStringOptions strOpts = new PromptStringOptions("Texto Observacion (Intro para terminar): ");
             strOpts.AllowSpaces = true;
             PromptResult strRes = doc.Editor.GetString(strOpts);
-            // Cancelling the text prompt ends the command before any layer or entity is created.
-            if (strRes.Status != PromptStatus.OK)
+            // Cancelling the text prompt, or pressing Enter at it, ends the command before any
+            // layer or entity is created.
+            if (strRes.Status != PromptStatus.OK || strRes.StringResult == string.Empty)
                 return;
 
             CheckAndCreateLayer("TEMP_OBSERVACIONES", 241);

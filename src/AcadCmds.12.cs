@@ -509,7 +509,7 @@ namespace BRIVINO.Catastro.Formulario {
                 try {
                     string UrlCartillaLUSU = UrlCartillaLUSUXml + "?cartilla=" + PredioCatastro.GetAttribute("PATRON_ASENTAMIENTO");
                     HttpWebRequest request = (HttpWebRequest)WebRequest.Create(UrlCartillaLUSU);
-                    HttpWebResponse response = (HttpWebResponse)request.GetResponse();
+                    using HttpWebResponse response = (HttpWebResponse)request.GetResponse();
                     System.Text.StringBuilder sb = new System.Text.StringBuilder();
                     // On a parse failure the reasons go to sb, and the form opens without a rules
                     // sheet.

@@ -465,9 +465,9 @@ namespace BRIVINO.Catastro.Formulario
                     crearCapasAMC(msgx);
                     if (!string.IsNullOrWhiteSpace(msgx.ToString())) acDocument.Editor.WriteMessage(msgx.ToString());
                 }
-                // Messages gathered while merging go into msg and are not printed here, so merge
-                // errors do not reach the command line.
+                // Messages gathered while merging go into msg and are printed once it ends.
                 dibujarAMCxNivel(niveles, capaAMC, msg);
+                if (msg.Length > 0) acDocument.Editor.WriteMessage("\nError: " + msg.ToString());
             }
         }
 
@@ -475,8 +475,8 @@ namespace BRIVINO.Catastro.Formulario
         {
             Document acDocument = AcApp.DocumentManager.MdiActiveDocument;
             // One transaction covers reading all levels and writing the result, so a failure part
-            // way leaves no partial set of outlines. Errors go to the caller's message buffer
-            // rather than the command line.
+            // way leaves no partial set of outlines. Errors go to the caller's message buffer,
+            // which the caller prints.
             using(Transaction tr = acDocument.TransactionManager.StartTransaction())
             try
             {
@@ -583,11 +583,11 @@ namespace BRIVINO.Catastro.Formulario
                                         pm.ColorIndex = 256;
                                         acBlkTblRec.AppendEntity(pm);
                                         tr.AddNewlyCreatedDBObject(pm, true);
-                                        // The new polyline is reopened for write before tagging it
-                                        // as a void, so the hole outline carries the same
-                                        // empty-polygon mark that the union step reads back to
-                                        // subtract borders.
-                                        pm.UpgradeOpen();
+                                        // A new polyline is already open for write, so it is
+                                        // upgraded only if not. It is tagged as a void, so the hole
+                                        // outline carries the same empty-polygon mark that the
+                                        // union step reads back to subtract borders.
+                                        if (!pm.IsWriteEnabled) pm.UpgradeOpen();
                                         AcXRecord.AddXDataPoligonoVacio(tr, pm, PoligonoVacio.Vacio);
 
                                         guardar = true;

@@ -246,10 +246,10 @@ namespace BRIVINO.Catastro.Formulario
                                             acPoly.ColorIndex = 6;
                                             btr.AppendEntity(acPoly);
                                             acTrans.AddNewlyCreatedDBObject(acPoly, true);
-                                            // The polygon is reopened for write after it is added
-                                            // to the transaction, because the extended data below
-                                            // is attached to the open object.
-                                            acPoly.UpgradeOpen();
+                                            // The extended data below is attached to the open
+                                            // object; a new polygon is already open for write, so
+                                            // it is upgraded only if not.
+                                            if (!acPoly.IsWriteEnabled) acPoly.UpgradeOpen();
 
                                             //agrega los datos extendidos
                                             AcXRecord.AddXDataPoligonoVacio(acTrans, acPoly, VacioActual);

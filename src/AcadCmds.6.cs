@@ -88,10 +88,10 @@ namespace BRIVINO.Catastro.Formulario
                                 trans.AddNewlyCreatedDBObject(pline, true);
 
                                 // The xdata is written after the polyline has been added to the
-                                // database. The upgrade to write mode comes first so that
-                                // AddXDataPoligonoVacio can modify the entity. This xdata is what
-                                // tells a hole apart from an exterior outline on the same layer.
-                                pline.UpgradeOpen();
+                                // database. A new polyline is already open for write, so it is
+                                // upgraded only if it is not. This xdata is what tells a hole
+                                // apart from an exterior outline on the same layer.
+                                if (!pline.IsWriteEnabled) pline.UpgradeOpen();
                                 AcXRecord.AddXDataPoligonoVacio(trans, pline, PoligonoVacio.PatioOCorral);
 
                                 
@@ -392,7 +392,9 @@ namespace BRIVINO.Catastro.Formulario
                             {
                                 if (System.Text.RegularExpressions.Regex.IsMatch(layername, restr))
                                 {
-                                    acLyrTblRec.UpgradeOpen();
+                                    // A layer can match several groups (and the enum's aliases
+                                    // list a group more than once), so it is upgraded only once.
+                                    if (!acLyrTblRec.IsWriteEnabled) acLyrTblRec.UpgradeOpen();
                                     acLyrTblRec.IsOff = apagar;
                                     uncommit = true;
                                 }
@@ -402,7 +404,7 @@ namespace BRIVINO.Catastro.Formulario
                       
                     if (capasAdicionales != null && capasAdicionales.Contains(layername))
                     {
-                        acLyrTblRec.UpgradeOpen();
+                        if (!acLyrTblRec.IsWriteEnabled) acLyrTblRec.UpgradeOpen();
                         acLyrTblRec.IsOff = apagar;
                         uncommit = true;
                     }

@@ -92,7 +92,7 @@ namespace BRIVINO.Catastro.Formulario
                         nroblques.Add(numbloque, 1);
                 }
 
-                FrmNroBloque frm = new FrmNroBloque();
+                using FrmNroBloque frm = new FrmNroBloque();
                 int[] keys = new int[nroblques.Keys.Count];
                 nroblques.Keys.CopyTo(keys, 0);
                 // With exactly one distinct block, the dialog is prefilled with it. With several

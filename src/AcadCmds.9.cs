@@ -250,8 +250,9 @@ namespace BRIVINO.Catastro.Formulario
             {
                 BloqueEdificado bloque = new BloqueEdificado(i + 1);
                 // Base levels are copied only when the stored collection has no more blocks than
-                // requested, and they always come from its first row, indexed by block.
-                if (bloniveles != null && bloniveles.NumeroBloques <= nrobloques)
+                // requested, and they always come from its first row, indexed by block; blocks
+                // past its last column keep a base level of 0.
+                if (bloniveles != null && bloniveles.NumeroBloques <= nrobloques && i < bloniveles.NumeroBloques)
                 {
                     ItemBloques item = bloniveles[0];
                     decimal nivelbase = bloniveles[0][i];

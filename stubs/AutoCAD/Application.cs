@@ -102,7 +102,7 @@ namespace Autodesk.AutoCAD.Runtime
         void Terminate();
     }
 
-    public enum ErrorStatus { InvalidInput, InvalidExtents, KeyNotFound, DuplicateRecordName, NullObjectId, WasErased, NotInDatabase, AlreadyInDb, UnknownHandle }
+    public enum ErrorStatus { InvalidInput, InvalidExtents, KeyNotFound, DuplicateRecordName, NullObjectId, WasErased, NotInDatabase, AlreadyInDb, UnknownHandle, WasOpenForWrite }
 
     public class Exception : System.Exception
     {

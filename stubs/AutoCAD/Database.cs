@@ -45,8 +45,10 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public bool IsWriteEnabled { get; internal set; } = true;
         public ObjectId ExtensionDictionary => xdict == null || xdict.erased ? ObjectId.Null : xdict.ObjectId;
 
+        /// <summary>eWasOpenForWrite when the object is already open for write (a new object is).</summary>
         public void UpgradeOpen()
         {
+            if (IsWriteEnabled) throw new AcException(ErrorStatus.WasOpenForWrite);
             IsWriteEnabled = true;
             db?.TransactionManager.TopTransaction?.Save(this);
         }

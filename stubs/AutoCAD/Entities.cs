@@ -1,5 +1,6 @@
 // Stand-in of the AutoCAD .NET API: the entities of Autodesk.AutoCAD.DatabaseServices, with their geometry.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -190,6 +191,36 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 return e;
             }
         }
+    }
+
+    /// <summary>An old-style 2D polyline (POLYLINE): its vertices are objects of their own, enumerated by id.</summary>
+    public class Polyline2d : Entity, IEnumerable
+    {
+        private List<ObjectId> vertices = new List<ObjectId>();
+        internal override string DxfName => "POLYLINE";
+        internal override object Copy() { Polyline2d c = (Polyline2d)base.Copy(); c.vertices = new List<ObjectId>(vertices); return c; }
+        public bool Closed { get; set; }
+
+        /// <summary>Adds the vertex to the database, owned by this polyline (which must be in one).</summary>
+        public ObjectId AppendVertex(Vertex2d vertexToAppend)
+        {
+            if (db == null) throw new AcException(ErrorStatus.NotInDatabase);
+            ObjectId id = db.Register(vertexToAppend, () => vertices.Remove(vertexToAppend.ObjectId));
+            vertices.Add(id);
+            return id;
+        }
+
+        public IEnumerator GetEnumerator() => vertices.ToList().GetEnumerator();
+        public override Extents3d GeometricExtents => Bounds(vertices.Select(v => ((Vertex2d)v.obj).Position));
+    }
+
+    public class Vertex2d : Entity
+    {
+        public Vertex2d(Point3d position, double bulge, double startWidth, double endWidth, double tangent) { Position = position; Bulge = bulge; }
+        internal override string DxfName => "VERTEX";
+        public Point3d Position { get; set; }
+        public double Bulge { get; set; }
+        public override Extents3d GeometricExtents => new Extents3d(Position, Position);
     }
 
     public class Circle : Entity

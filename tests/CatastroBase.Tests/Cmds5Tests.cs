@@ -1,3 +1,5 @@
+using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.Geometry;
 using BRIVINO.Catastro.Controles;
 using BRIVINO.Catastro.Datos;
 using Xunit;
@@ -115,6 +117,27 @@ namespace CatastroBase.Tests
             lista = acad.Run("LIST", "ALL");
             Assert.Contains("Layer: C_REFCOTAS  Color: BYLAYER\n  center point (10,10)  radius 0.1", lista);
             Assert.Contains("Layer: C_REFCOTAS  Color: BYLAYER\n  text \"3\"  at point (10,10.11)", lista);
+
+            // An old-style 2D polyline (POLYLINE), which both selections let through, is numbered and measured too.
+            acad = new Acad();
+            Acad.EnUI(() =>
+            {
+                Database db = acad.Host.Documento.Database;
+                using (Transaction tr = db.TransactionManager.StartTransaction())
+                {
+                    BlockTableRecord ms = (BlockTableRecord)tr.GetObject(((BlockTable)tr.GetObject(db.BlockTableId, OpenMode.ForRead))[BlockTableRecord.ModelSpace], OpenMode.ForWrite);
+                    Polyline2d pl = new Polyline2d { Closed = true };
+                    h = ms.AppendEntity(pl).Handle.ToString();
+                    foreach (Point3d p in new[] { new Point3d(0, 0, 0), new Point3d(10, 0, 0), new Point3d(10, 10, 0) })
+                        pl.AppendVertex(new Vertex2d(p, 0, 0, 0, 0));
+                    tr.Commit();
+                }
+            });
+            acad.Run("c_enumvertices", h);
+            acad.Run("c_acotarpl", h);
+            lista = acad.Run("LIST", "ALL");
+            Assert.Contains("Layer: C_REFCOTAS  Color: BYLAYER\n  text \"3\"  at point (10,10.11)", lista);
+            Assert.Contains("text \"14.14\"  at point (4.9364,4.3)", lista);
         }
 
         [Fact]
@@ -127,6 +150,9 @@ namespace CatastroBase.Tests
             string lista = acad.Run("LIST", "ALL");
             Assert.Contains("Layer: TEMP_OBSERVACIONES  Color: BYLAYER\n  text \"Muro sin revocar\"  at point (5.088,5.088)", lista);
             Assert.Contains("at point (1,1)\n  at point (5,5)\n  at point (10.984,5)\n  Open", lista);
+            // Enter at the text prompt ends the command: nothing more is drawn.
+            acad.Run("C_OBSERVACIONES", "8,8", "9,9", "");
+            Assert.Equal(lista, acad.Run("LIST", "ALL"));
         }
     }
 }

@@ -124,20 +124,31 @@ namespace CatastroBase.Tests
         [Fact]
         public void AmcDibujadoComoUnionDeLosNiveles()
         {
-            Acad acad = new Acad().Iniciar(TipoRegistroPredio.PH, 1, 2, 0);
-            Poligono(acad, "C_NIVEL_P_001", "0,0", "10,0", "10,10", "0,10");
-            Poligono(acad, "C_NIVEL_P_002", "5,5", "15,5", "15,15", "5,15");
-            acad.Dialogo(f =>
+            Action<Form> dosNiveles = f =>
             {
                 FrmCombinarCapas frm = (FrmCombinarCapas)f;
                 frm.LstNiveles.SetItemChecked(0, true);
                 frm.LstNiveles.SetItemChecked(1, true);
                 frm.CmbCapaDibujo.SelectedItem = "AMC_TORRE";
                 frm.btnAceptar.PerformClick();
-            }).Run("c_amccrear");
+            };
+            Acad acad = new Acad().Iniciar(TipoRegistroPredio.PH, 1, 2, 0);
+            Poligono(acad, "C_NIVEL_P_001", "0,0", "10,0", "10,10", "0,10");
+            Poligono(acad, "C_NIVEL_P_002", "5,5", "15,5", "15,15", "5,15");
+            acad.Dialogo(dosNiveles).Run("c_amccrear");
             string amc = Entidades(acad).Last();
             Assert.Contains("Layer: AMC_TORRE  Color: BYLAYER", amc);
             Assert.Contains("Closed  area 175  ", amc);
+
+            // A U on one level closed by a bar on the other: the union has a hole, drawn as its own outline marked as a void.
+            acad = new Acad().Iniciar(TipoRegistroPredio.PH, 1, 2, 0);
+            Poligono(acad, "C_NIVEL_P_001", "0,0", "30,0", "30,30", "20,30", "20,10", "10,10", "10,30", "0,30");
+            Poligono(acad, "C_NIVEL_P_002", "0,20", "30,20", "30,30", "0,30");
+            acad.Dialogo(dosNiveles).Run("c_amccrear");
+            string[] amcs = Entidades(acad).Where(e => e.Contains("Layer: AMC_TORRE")).ToArray();
+            Assert.Equal(2, amcs.Length);
+            Assert.Contains("Closed  area 900  ", amcs[0]);
+            Assert.Contains("Closed  area 100  length 40\n  Xrecord CATASTRO_TIPO_POLIGONO: (1 Vacio) (90 1)", amcs[1]);
         }
 
         [Fact]
