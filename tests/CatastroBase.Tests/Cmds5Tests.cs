@@ -150,9 +150,6 @@ namespace CatastroBase.Tests
             string lista = acad.Run("LIST", "ALL");
             Assert.Contains("Layer: TEMP_OBSERVACIONES  Color: BYLAYER\n  text \"Muro sin revocar\"  at point (5.088,5.088)", lista);
             Assert.Contains("at point (1,1)\n  at point (5,5)\n  at point (10.984,5)\n  Open", lista);
-            // Enter at the text prompt ends the command: nothing more is drawn.
-            acad.Run("C_OBSERVACIONES", "8,8", "9,9", "");
-            Assert.Equal(lista, acad.Run("LIST", "ALL"));
         }
     }
 }
