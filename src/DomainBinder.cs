@@ -13,7 +13,7 @@ namespace BRIVINO.Catastro.Formulario
     /// </summary>
     class DomainBinder : SerializationBinder
     {
-        private static readonly Type[] Marco = { typeof(string), typeof(decimal), typeof(List<>), typeof(Dictionary<,>), typeof(KeyValuePair<,>),
+        private static readonly Type[] Marco = { typeof(string), typeof(List<>), typeof(Dictionary<,>), typeof(KeyValuePair<,>),
             EqualityComparer<string>.Default.GetType().GetGenericTypeDefinition(), EqualityComparer<DayOfWeek>.Default.GetType().GetGenericTypeDefinition() };
 
         public DomainBinder() { }
